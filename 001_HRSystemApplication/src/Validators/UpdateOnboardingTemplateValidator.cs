@@ -1,0 +1,26 @@
+using FluentValidation;
+using HRSystem.Application.DTOs.Onboarding;
+
+namespace HRSystem.Application.Validators;
+
+public class UpdateOnboardingTemplateValidator : AbstractValidator<UpdateOnboardingTemplateDto>
+{
+    public UpdateOnboardingTemplateValidator()
+    {
+        _ = RuleFor(x => x.Name)
+            .NotEmpty()
+            .MaximumLength(200);
+
+        _ = RuleFor(x => x.Description)
+            .MaximumLength(1000);
+
+        // NotEmpty fails on both null and an empty list. The per-item rule below would accept
+        // either.
+        _ = RuleFor(x => x.TaskDefinitions)
+            .NotEmpty()
+            .WithMessage("At least one task definition is required");
+
+        _ = RuleForEach(x => x.TaskDefinitions)
+            .SetValidator(new CreateTaskDefinitionValidator());
+    }
+}

@@ -1,0 +1,3 @@
+namespace HRSystem.Client.Services;
+
+public record SetupResult(bool Success, string? ErrorMessage = null);

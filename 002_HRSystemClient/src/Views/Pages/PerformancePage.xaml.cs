@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace HRSystem.Client.Views.Pages
+{
+    public partial class PerformancePage : UserControl
+    {
+        /// <summary>
+        /// Only loads the XAML; this page has no code-behind behaviour.
+        /// </summary>
+        public PerformancePage()
+        {
+            InitializeComponent();
+        }
+    }
+}

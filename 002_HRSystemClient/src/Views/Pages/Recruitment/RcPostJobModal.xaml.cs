@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace HRSystem.Client.Views.Pages.Recruitment
+{
+    public partial class RcPostJobModal : UserControl
+    {
+        /// <summary>
+        /// Builds the modal's visual tree from XAML; no code-behind logic here.
+        /// </summary>
+        public RcPostJobModal() => InitializeComponent();
+    }
+}

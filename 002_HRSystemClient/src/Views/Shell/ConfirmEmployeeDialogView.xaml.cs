@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace HRSystem.Client.Views.Shell;
+
+public partial class ConfirmEmployeeDialogView : UserControl
+{
+    public ConfirmEmployeeDialogView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace HRSystem.Client.Views;
+
+public partial class SplashView : UserControl
+{
+    public SplashView()
+    {
+        InitializeComponent();
+    }
+}
