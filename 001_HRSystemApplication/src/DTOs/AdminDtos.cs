@@ -47,3 +47,14 @@ public record PlanDistributionDto(
     string PlanName,
     int Count
 );
+
+/// <summary>
+/// A recently created tenant on the admin dashboard
+/// </summary>
+public record RecentTenantDto(
+    Guid Id,
+    string Name,
+    string Domain,
+    string PlanName,
+    DateTime CreatedAt
+);

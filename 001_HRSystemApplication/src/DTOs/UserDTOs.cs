@@ -1,4 +1,3 @@
-using HRSystem.Application.Common.Results;
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-using HRSystem.Application.DTOs.AuditLog;
 using HRSystem.Domain.Entities;
 
 namespace HRSystem.Application.Interfaces;

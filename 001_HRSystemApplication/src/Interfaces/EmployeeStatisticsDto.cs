@@ -1,6 +1,4 @@
 using HRSystem.Application.Common;
-using HRSystem.Application.DTOs.Document;
-using HRSystem.Application.DTOs.Employee;
 
 namespace HRSystem.Application.Interfaces;
 

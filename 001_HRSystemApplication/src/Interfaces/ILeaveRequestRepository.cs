@@ -24,7 +24,7 @@ public interface ILeaveRequestRepository : IRepository<LeaveRequest>
     Task<List<LeaveRequest>> GetRecentPendingAsync(int take);
 
     /// <summary>Counts requests grouped by status, optionally restricted to requests overlapping a date range.</summary>
-    Task<Dictionary<LeaveRequestStatus, int>> CountByStatusAsync(DateOnly? rangeStart, DateOnly? rangeEnd);
+    Task<Dictionary<LeaveRequestStatus, int>> CountByStatusAsync(DateOnly? rangeStart = null, DateOnly? rangeEnd = null);
 
     /// <summary>Sums business days for approved requests bounded by the given date range (used by reports).</summary>
     Task<int> SumApprovedBusinessDaysAsync(DateOnly rangeStart, DateOnly rangeEnd);

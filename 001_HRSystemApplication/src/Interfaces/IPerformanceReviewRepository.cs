@@ -21,11 +21,11 @@ public interface IPerformanceReviewRepository : IRepository<PerformanceReview>
     Task<List<PerformanceReview>> GetRecentReviewsAsync(int count);
     Task<decimal> GetAverageScoreAsync(Guid? cycleId);
     /// <summary>
-    /// One tuple per department carries both the average score and the Pending, Approved and
-    /// Rejected counts, so a single call fills a department row.
+    /// One tuple per department carries both the average score and the total, completed and
+    /// active review counts, so a single call fills a department row.
     /// </summary>
-    Task<List<(Guid DepartmentId, string DepartmentName, decimal AverageScore, int Pending, int Approved, int Rejected)>> GetDepartmentStatsAsync(Guid? cycleId);
-    Task<List<(int Rating, int Count)>> GetRatingDistributionAsync(Guid? cycleId);
+    Task<List<(Guid DepartmentId, string DepartmentName, decimal AvgScore, int TotalReviews, int CompletedReviews, int ActiveReviews)>> GetDepartmentStatsAsync(Guid? cycleId);
+    Task<List<(int Score, int Count)>> GetRatingDistributionAsync(Guid? cycleId);
     /// <summary>
     /// TotalCount is returned beside one page of Items, so callers can page without a second query.
     /// </summary>
@@ -33,7 +33,7 @@ public interface IPerformanceReviewRepository : IRepository<PerformanceReview>
     /// <summary>
     /// periodType is a free string. The accepted values are not fixed by this signature.
     /// </summary>
-    Task<List<(string PeriodLabel, decimal AverageScore, int ReviewCount)>> GetTrendsAsync(string periodType, Guid? cycleId);
+    Task<List<(string Label, decimal AvgScore, int TotalReviews)>> GetTrendsAsync(string periodType, Guid? cycleId);
 
     /// <summary>Count active cycles whose period ends within the next <paramref name="withinDays"/> days.</summary>
     Task<int> GetExpiringSoonCountAsync(int withinDays = 14);

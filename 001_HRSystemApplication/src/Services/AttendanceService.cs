@@ -696,7 +696,7 @@ public class AttendanceService : IAttendanceService
     private static EmployeeAttendanceDayDto MapToEmployeeDayDto(AttendancePeriodCalculator.DayResult day)
     {
         // Pending days are split in two. Days outside the scheduled partition that show "—" go to
-        // isPending. Pending days inside the partition go to IsFuturePending. No day sets both.
+        // isPending. Pending days inside the partition go to IsPending. No day sets both.
         var isPending = day.StatusName == "—"
                         && day.Kind == AttendancePeriodCalculator.DayKind.Pending
                         && !day.CountsTowardScheduledPartition;
@@ -715,9 +715,9 @@ public class AttendanceService : IAttendanceService
             day.Kind == AttendancePeriodCalculator.DayKind.NonWorking,
             isHolidayDay,
             isPending,
-            IsFuturePending: day.Kind == AttendancePeriodCalculator.DayKind.Pending
+            IsPending: day.Kind == AttendancePeriodCalculator.DayKind.Pending
                              && day.CountsTowardScheduledPartition,
-            IsPreHire: day.Kind == AttendancePeriodCalculator.DayKind.NotEmployed,
+            IsNotEmployed: day.Kind == AttendancePeriodCalculator.DayKind.NotEmployed,
             day.ShiftSpanHours);
     }
 

@@ -1,7 +1,6 @@
 using HRSystem.Domain.Entities;
 using HRSystem.Domain.Enums;
 using HRSystem.Application.Common;
-using HRSystem.Application.DTOs.Common;
 using HRSystem.Application.DTOs.Contract;
 using HRSystem.Application.DTOs.Notification;
 using HRSystem.Application.Interfaces;
@@ -585,7 +584,6 @@ public class ContractService : IContractService
                 Title: title,
                 Message: message,
                 Type: type,
-                Priority: null,
                 RelatedEntityType: relatedEntityType,
                 RelatedEntityId: relatedEntityId
             ));

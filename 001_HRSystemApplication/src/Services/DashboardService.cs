@@ -105,14 +105,14 @@ public class DashboardService : IDashboardService
             TotalDepartments: totalDepartments,
             TotalPositions: totalPositions,
             OpenPositions: openPositions,
-            UpcomingEvents: upcomingEventDtos.Count,
-            ActivePolicies: activePoliciesCount,
+            UpcomingEventsCount: upcomingEventDtos.Count,
+            ActivePoliciesCount: activePoliciesCount,
             EmployeesByDepartment: employeesByDepartment,
             EmployeesByStatus: employeesByStatus,
-            EmployeesByType: employeesByType,
-            UpcomingEventDtos: upcomingEventDtos,
-            RecentActivity: recentActivityDtos,
-            UpcomingHolidayDtos: upcomingHolidayDtos);
+            EmployeesByEmploymentType: employeesByType,
+            UpcomingEvents: upcomingEventDtos,
+            RecentActivities: recentActivityDtos,
+            UpcomingHolidays: upcomingHolidayDtos);
 
         return Result<DashboardOverviewDto>.Success(overview);
     }

@@ -322,7 +322,7 @@ public class DocumentService : IDocumentService
         }
     }
 
-    public async Task<Result<(Stream FileStream, string FileName, string ContentType)>> DownloadAsync(Guid id)
+    public async Task<Result<(Stream Stream, string FileName, string ContentType)>> DownloadAsync(Guid id)
     {
         _logger.LogInformation("Downloading document: {DocumentId}", id);
         
@@ -432,7 +432,6 @@ public class DocumentService : IDocumentService
                 Title: title,
                 Message: message,
                 Type: type,
-                RelatedModule: null,
                 RelatedEntityType: relatedEntityType,
                 RelatedEntityId: relatedEntityId
             );

@@ -54,7 +54,7 @@ public class EffectiveShiftResolver : IEffectiveShiftResolver
         return null;
     }
 
-    public async Task<(DateOnly shiftStartDate, ShiftScheduleBounds bounds)> ResolveForAttendanceDateAsync(
+    public async Task<(DateOnly ShiftStartDate, ShiftScheduleBounds Bounds)> ResolveForAttendanceDateAsync(
         Guid employeeId,
         DateOnly date)
     {
@@ -139,8 +139,7 @@ public class EffectiveShiftResolver : IEffectiveShiftResolver
 
         return ShiftScheduleBounds.FromBusinessHours(
             todayHours.StartTime.Value,
-            todayHours.EndTime.Value,
-            gracePeriodMinutes: 0);
+            todayHours.EndTime.Value);
     }
 
     private static int ResolveAssignmentMask(ShiftAssignment assignment)

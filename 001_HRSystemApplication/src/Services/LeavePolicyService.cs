@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using HRSystem.Application.Common;
 using HRSystem.Application.DTOs.LeavePolicy;
-using HRSystem.Application.DTOs.Setup;
 using HRSystem.Application.Interfaces;
 using HRSystem.Domain.Entities;
 using Microsoft.Extensions.Logging;

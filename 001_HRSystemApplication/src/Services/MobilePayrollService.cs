@@ -72,14 +72,14 @@ namespace HRSystem.Application.Services
                         PeriodLabel: FormatPeriodLabel(targetYear, targetMonth),
                         StatusName: "No Payslip",
                         BasicSalary: employee.Salary ?? 0,
-                        GrossPay: 0,
+                        TotalEarnings: 0,
                         TotalDeductions: 0,
-                        NetPay: 0,
+                        NetSalary: 0,
                         Currency: employee.SalaryCurrency ?? "SAR",
                         PaymentDate: null,
-                        PaymentStatusLine: null,
+                        PaymentDateDisplay: null,
                         PaymentReminder: DefaultPaymentReminder,
-                        IsSalaryProcessed: false));
+                        HasPayslip: false));
                 }
 
                 var run = entry.PayrollRun;
@@ -93,16 +93,16 @@ namespace HRSystem.Application.Services
                     PeriodLabel: FormatPeriodLabel(run.PeriodYear, run.PeriodMonth),
                     StatusName: statusName,
                     BasicSalary: entry.BasicSalary,
-                    GrossPay: entry.GrossPay,
+                    TotalEarnings: entry.GrossPay,
                     TotalDeductions: entry.TotalDeductions,
-                    NetPay: entry.NetPay,
+                    NetSalary: entry.NetPay,
                     Currency: entry.Currency,
                     PaymentDate: paymentDate,
-                    PaymentStatusLine: paymentDate.HasValue
+                    PaymentDateDisplay: paymentDate.HasValue
                         ? $"Paid on {paymentDate.Value:dd MMM yyyy}"
                         : null,
                     PaymentReminder: DefaultPaymentReminder,
-                    IsSalaryProcessed: true));
+                    HasPayslip: true));
             }
             catch (Exception ex)
             {
@@ -239,19 +239,19 @@ namespace HRSystem.Application.Services
                     PeriodLabel: FormatPeriodLabel(run.PeriodYear, run.PeriodMonth),
                     StatusName: ResolveStatusName(run, entry),
                     BasicSalary: entry.BasicSalary,
-                    GrossPay: entry.GrossPay,
+                    TotalEarnings: entry.GrossPay,
                     TotalDeductions: entry.TotalDeductions,
-                    NetPay: entry.NetPay,
+                    NetSalary: entry.NetPay,
                     Currency: entry.Currency,
-                    PeriodStartDate: run.PeriodStartDate ?? new DateOnly(run.PeriodYear, run.PeriodMonth, 1),
-                    PeriodEndDate: run.PeriodEndDate ?? new DateOnly(run.PeriodYear, run.PeriodMonth, DateTime.DaysInMonth(run.PeriodYear, run.PeriodMonth)),
-                    PayPeriodLabel: $"{run.PeriodStartDate ?? new DateOnly(run.PeriodYear, run.PeriodMonth, 1):dd MMM} - {run.PeriodEndDate ?? new DateOnly(run.PeriodYear, run.PeriodMonth, DateTime.DaysInMonth(run.PeriodYear, run.PeriodMonth)):dd MMM yyyy}",
+                    PeriodStart: run.PeriodStartDate ?? new DateOnly(run.PeriodYear, run.PeriodMonth, 1),
+                    PeriodEnd: run.PeriodEndDate ?? new DateOnly(run.PeriodYear, run.PeriodMonth, DateTime.DaysInMonth(run.PeriodYear, run.PeriodMonth)),
+                    PayPeriodDisplay: $"{run.PeriodStartDate ?? new DateOnly(run.PeriodYear, run.PeriodMonth, 1):dd MMM} - {run.PeriodEndDate ?? new DateOnly(run.PeriodYear, run.PeriodMonth, DateTime.DaysInMonth(run.PeriodYear, run.PeriodMonth)):dd MMM yyyy}",
                     PaymentDate: paymentDate,
-                    PaymentDateLabel: paymentDate?.ToString("dd MMM yyyy"),
+                    PaymentDateDisplay: paymentDate?.ToString("dd MMM yyyy"),
                     PaymentMethod: paymentMethod,
                     DepartmentName: entry.Employee?.Department?.Name,
-                    EarningsLines: earnings,
-                    DeductionsLines: deductions));
+                    Earnings: earnings,
+                    Deductions: deductions));
             }
             catch (Exception ex)
             {

@@ -262,7 +262,7 @@ namespace HRSystem.Application.Services
                     totalDays,
                     balance.Remaining,
                     after,
-                    canSubmit: after >= 0));
+                    HasSufficientBalance: after >= 0));
             }
             catch (Exception ex)
             {
@@ -281,12 +281,12 @@ namespace HRSystem.Application.Services
             // employee ID or the dates; anything CreateRequestAsync rejects comes back as a
             // Failure.
             var leaveDto = new CreateLeaveRequestDto(
-                employeeId: employeeId,
-                startDate: dto.StartDate,
-                endDate: dto.EndDate,
-                leaveType: dto.LeaveType,
-                reason: dto.Reason,
-                isHalfDay: false);
+                EmployeeId: employeeId,
+                StartDate: dto.StartDate,
+                EndDate: dto.EndDate,
+                Category: dto.LeaveType,
+                Reason: dto.Reason,
+                IsHalfDay: false);
 
             // This call is outside any try/catch, so its exceptions reach the caller without being
             // logged here.
@@ -315,14 +315,14 @@ namespace HRSystem.Application.Services
             // This single save persists the attachment update.
             await _unitOfWork.SaveChangesAsync();
             return Result<MobileRequestSubmitResultDto>.Success(new MobileRequestSubmitResultDto(
-                RequestId: detail.Id,
+                Id: detail.Id,
                 RequestType: MobileRequestType.Leave,
-                TypeDisplay: "Leave",
-                SubTypeDisplay: detail.LeaveType,
-                DateDisplay: detail.Period,
+                RequestTypeName: "Leave",
+                Title: detail.LeaveType,
+                PeriodDisplay: detail.Period,
                 DurationDisplay: $"{detail.Days} Days",
                 Status: statusEnum,
-                StatusDisplay: detail.Status));
+                StatusName: detail.Status));
         }
 
         // ---------------------------------------------------------------
@@ -379,11 +379,12 @@ namespace HRSystem.Application.Services
                 var saved = await _permissionRequestRepository.AddAsync(entity);
 
                 await _notificationService.CreateAsync(new CreateNotificationDto(
+                    UserId: null,
                     Title: "Permission Request Submitted",
                     Message: $"{employee.FullName} requested permission on {dto.Date:dd MMM yyyy}.",
                     Type: NotificationType.RequestPending,
-                    ReferenceType: "PermissionRequest",
-                    ReferenceId: saved.Id));
+                    RelatedEntityType: "PermissionRequest",
+                    RelatedEntityId: saved.Id));
 
                 // At 1 hour or more, the duration shows up to two decimals. Below that, minutes
                 // are truncated: for example, 1.5 gives "1.5 Hours", 0.5 gives "30 Minutes", and
@@ -395,14 +396,14 @@ namespace HRSystem.Application.Services
 
                 await _unitOfWork.SaveChangesAsync();
                 return Result<MobileRequestSubmitResultDto>.Success(new MobileRequestSubmitResultDto(
-                    RequestId: saved.Id,
+                    Id: saved.Id,
                     RequestType: MobileRequestType.Permission,
-                    TypeDisplay: "Permission",
-                    SubTypeDisplay: "Permission",
-                    DateDisplay: $"{FormatDate(dto.Date)} ({FormatTime(dto.FromTime)} - {FormatTime(dto.ToTime)})",
+                    RequestTypeName: "Permission",
+                    Title: "Permission",
+                    PeriodDisplay: $"{FormatDate(dto.Date)} ({FormatTime(dto.FromTime)} - {FormatTime(dto.ToTime)})",
                     DurationDisplay: durationDisplay,
                     Status: saved.Status,
-                    StatusDisplay: saved.Status.ToString()));
+                    StatusName: saved.Status.ToString()));
             }
             catch (Exception ex)
             {
@@ -482,22 +483,23 @@ namespace HRSystem.Application.Services
                 var saved = await _attendanceCorrectionRequestRepository.AddAsync(entity);
 
                 await _notificationService.CreateAsync(new CreateNotificationDto(
+                    UserId: null,
                     Title: "Attendance Correction Submitted",
                     Message: $"{employee.FullName} requested an attendance correction for {dto.Date:dd MMM yyyy}.",
                     Type: NotificationType.RequestPending,
-                    ReferenceType: "AttendanceCorrectionRequest",
-                    ReferenceId: saved.Id));
+                    RelatedEntityType: "AttendanceCorrectionRequest",
+                    RelatedEntityId: saved.Id));
 
                 await _unitOfWork.SaveChangesAsync();
                 return Result<MobileRequestSubmitResultDto>.Success(new MobileRequestSubmitResultDto(
-                    RequestId: saved.Id,
+                    Id: saved.Id,
                     RequestType: MobileRequestType.AttendanceCorrection,
-                    TypeDisplay: "Attendance",
-                    SubTypeDisplay: "Attendance Correction",
-                    DateDisplay: FormatDate(dto.Date),
+                    RequestTypeName: "Attendance",
+                    Title: "Attendance Correction",
+                    PeriodDisplay: FormatDate(dto.Date),
                     DurationDisplay: FormatTimeRange(dto.CheckInTime, dto.CheckOutTime),
                     Status: saved.Status,
-                    StatusDisplay: "Pending Approval"));
+                    StatusName: "Pending Approval"));
             }
             catch (Exception ex)
             {

@@ -250,7 +250,7 @@ public class PerformanceGoalService : IPerformanceGoalService
     {
         // Notification failures are logged and swallowed, so a failed notification never fails the
         // goal operation. A null userId is passed when no recipient is given.
-        try { await _notificationService.CreateAsync(new CreateNotificationDto(userId, title, message, type, Link: null, relatedEntityType, relatedEntityId)); }
+        try { await _notificationService.CreateAsync(new CreateNotificationDto(userId, title, message, type, ActionUrl: null, relatedEntityType, relatedEntityId)); }
         catch (Exception ex) { _logger.LogError(ex, "Failed to create notification: {Title}", title); }
     }
 

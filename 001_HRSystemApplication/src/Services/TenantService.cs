@@ -51,7 +51,7 @@ public class TenantService : ITenantService
         if (string.IsNullOrWhiteSpace(normalizedDomain))
         {
             return Result<TenantValidationDto>.Success(new TenantValidationDto(
-                IsValid: false, IsActive: false, SubscriptionExpired: false, TenantName: null,
+                Exists: false, IsActive: false, IsExpired: false, TenantName: null,
                 ErrorMessage: "Domain cannot be empty"));
         }
 
@@ -59,7 +59,7 @@ public class TenantService : ITenantService
         if (tenant == null)
         {
             return Result<TenantValidationDto>.Success(new TenantValidationDto(
-                IsValid: false, IsActive: false, SubscriptionExpired: false, TenantName: null,
+                Exists: false, IsActive: false, IsExpired: false, TenantName: null,
                 ErrorMessage: $"Tenant with domain '{normalizedDomain}' not found"));
         }
 
@@ -70,9 +70,9 @@ public class TenantService : ITenantService
             errorMessage = "Tenant subscription has expired. Please renew your subscription.";
 
         return Result<TenantValidationDto>.Success(new TenantValidationDto(
-            IsValid: true,
+            Exists: true,
             IsActive: tenant.IsActive,
-            SubscriptionExpired: tenant.IsSubscriptionExpired(),
+            IsExpired: tenant.IsSubscriptionExpired(),
             TenantName: tenant.Name,
             ErrorMessage: errorMessage));
     }
@@ -96,7 +96,7 @@ public class TenantService : ITenantService
             Id: tenant.Id,
             Name: tenant.Name,
             Domain: tenant.Domain,
-            Plan: tenant.Plan.ToString(),
+            PlanName: tenant.Plan.ToString(),
             IsActive: tenant.IsActive && !tenant.IsSubscriptionExpired()));
     }
 

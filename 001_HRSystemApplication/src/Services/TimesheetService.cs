@@ -348,12 +348,12 @@ public class TimesheetService : ITimesheetService
 
             await _unitOfWork.SaveChangesAsync();
             return Result<SendToPayrollEligibilityDto>.Success(new SendToPayrollEligibilityDto(
-                IsPeriodValid: true,
+                PeriodIsValid: true,
                 PeriodError: null,
                 ApprovedCount: approvedCount,
-                CanSendAll: canSend,
-                PendingExceptionsCount: pendingExceptions,
-                UnapprovedCount: unapprovedCount,
+                CanSend: canSend,
+                PendingExceptionCount: pendingExceptions,
+                UnapprovedTimesheetCount: unapprovedCount,
                 BlockingReason: blockingReason));
         }
         catch (Exception ex)

@@ -1,4 +1,3 @@
-using HRSystem.Domain.Entities.Attendance;
 
 namespace HRSystem.Application.DTOs.Attendance;
 

@@ -7,5 +7,6 @@ public enum AttendanceLogSource
     MOBILE_APP = 0,
     WEB = 1,
     ADMIN = 2,
-    SYSTEM = 3
+    SYSTEM = 3,
+    Manual = 4
 }

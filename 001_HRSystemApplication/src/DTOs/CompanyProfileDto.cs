@@ -1,0 +1,32 @@
+namespace HRSystem.Application.DTOs;
+
+public record CompanyProfileDto(
+    Guid Id,
+    string Name,
+    string? LegalName,
+    string? TaxId,
+    string? RegistrationNumber,
+    string? Industry,
+    string? Address,
+    string? City,
+    string? State,
+    string? Country,
+    string? PostalCode,
+    string? Phone,
+    string? Email,
+    string? Website,
+    string? LogoUrl,
+    string? FaviconUrl,
+    string Currency,
+    string TimeZone,
+    string DateFormat,
+    int FiscalYearStartMonth,
+    bool IsSetupCompleted,
+    string Language,
+    string TimeFormat,
+    bool IsRTLEnabled,
+    string LandingPage,
+    string Theme,
+    DateTime CreatedAt,
+    DateTime? UpdatedAt
+);

@@ -1,0 +1,6 @@
+namespace HRSystem.Domain.Enums;
+
+public enum AttendanceVerificationMethod
+{
+    GPS = 0,
+}

@@ -1,0 +1,8 @@
+namespace HRSystem.Domain.Enums;
+
+public enum HolidayType
+{
+    Public = 0,
+    Company = 1,
+    Religious = 2,
+}

@@ -1,0 +1,7 @@
+namespace HRSystem.Domain.Enums;
+
+public enum JobOpeningStatus
+{
+    Open = 0,
+    Closed = 1,
+}

@@ -1,0 +1,8 @@
+namespace HRSystem.Domain.Enums;
+
+public enum MobileAttendancePunchStatus
+{
+    NotCheckedIn = 0,
+    CheckedIn = 1,
+    CheckedOut = 2,
+}

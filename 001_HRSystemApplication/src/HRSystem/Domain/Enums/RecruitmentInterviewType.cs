@@ -1,0 +1,7 @@
+namespace HRSystem.Domain.Enums;
+
+public enum RecruitmentInterviewType
+{
+    Online = 0,
+    OnSite = 1,
+}
