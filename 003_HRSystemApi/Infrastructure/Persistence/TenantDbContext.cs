@@ -1,0 +1,61 @@
+using HRSystem.Domain.Common;
+using HRSystem.Domain.Entities;
+using Microsoft.EntityFrameworkCore;
+
+namespace HRSystem.Infrastructure.Persistence;
+
+/// <summary>
+/// One tenant's own database: every Domain entity except the master catalog's.
+/// </summary>
+public class TenantDbContext : DbContext
+{
+    private static readonly Type[] MasterTypes = { typeof(Tenant), typeof(TenantUser) };
+
+    public TenantDbContext(DbContextOptions<TenantDbContext> options) : base(options) { }
+
+    protected override void OnModelCreating(ModelBuilder modelBuilder)
+    {
+        var entityTypes = typeof(BaseEntity).Assembly.GetTypes()
+            .Where(t => t.Namespace == typeof(Employee).Namespace && t.IsClass && !t.IsAbstract
+                        && typeof(BaseEntity).IsAssignableFrom(t) && !MasterTypes.Contains(t));
+        foreach (var type in entityTypes)
+            modelBuilder.Entity(type);
+
+        modelBuilder.Entity<Employee>(e =>
+        {
+            e.HasIndex(x => x.Email).IsUnique().HasDatabaseName("IX_Employees_Email");
+            e.HasIndex(x => x.EmployeeCode).IsUnique();
+            e.HasOne(x => x.Department).WithMany(d => d.Employees).HasForeignKey(x => x.DepartmentId);
+            e.HasOne(x => x.Position).WithMany(p => p.Employees).HasForeignKey(x => x.PositionId);
+            e.HasOne(x => x.WorkShift).WithMany(w => w.Employees).HasForeignKey(x => x.WorkShiftId);
+            e.HasOne(x => x.Manager).WithMany().HasForeignKey(x => x.ManagerId);
+            e.HasOne(x => x.User).WithOne(u => u.Employee).HasForeignKey<User>(u => u.EmployeeId);
+        });
+        modelBuilder.Entity<Department>(d =>
+        {
+            d.HasOne(x => x.Manager).WithMany().HasForeignKey(x => x.ManagerId);
+            d.HasOne(x => x.ParentDepartment).WithMany(p => p.ChildDepartments).HasForeignKey(x => x.ParentDepartmentId);
+        });
+        modelBuilder.Entity<PerformanceReview>()
+            .HasOne(r => r.Cycle).WithMany(c => c.Reviews).HasForeignKey(r => r.PerformanceReviewCycleId);
+        modelBuilder.Entity<OnboardingTemplate>()
+            .HasMany(t => t.TaskDefinitions).WithOne().HasForeignKey(d => d.TemplateId);
+        modelBuilder.Entity<OnboardingInstance>()
+            .HasMany(i => i.Tasks).WithOne().HasForeignKey(t => t.InstanceId);
+        modelBuilder.Entity<OffboardingTemplate>()
+            .HasMany(t => t.TaskDefinitions).WithOne().HasForeignKey(d => d.TemplateId);
+        modelBuilder.Entity<OffboardingInstance>()
+            .HasMany(i => i.Tasks).WithOne().HasForeignKey(t => t.InstanceId);
+        modelBuilder.Entity<UserRole>()
+            .HasOne(ur => ur.User).WithMany(u => u.UserRoles).HasForeignKey(ur => ur.UserId)
+            .HasConstraintName("FK_UserRoles_Users_UserId");
+        modelBuilder.Entity<EmployeeLeaveBalance>()
+            .HasIndex(b => new { b.EmployeeId, b.Category, b.Year }).IsUnique()
+            .HasDatabaseName("IX_EmployeeLeaveBalances_EmployeeId_Category_Year");
+        modelBuilder.Entity<PayrollRun>()
+            .HasIndex(r => new { r.PeriodYear, r.PeriodMonth }).IsUnique().HasDatabaseName("UX_PayrollRuns_Period");
+        modelBuilder.Entity<Permission>().HasIndex(p => p.PermissionKey).IsUnique();
+
+        ModelConventions.Apply(modelBuilder);
+    }
+}

@@ -1,0 +1,109 @@
+using System.Reflection;
+using FluentValidation;
+using HRSystem.Api.Controllers;
+using HRSystem.Api.Filters;
+using HRSystem.Application.Common;
+using HRSystem.Application.Interfaces;
+using HRSystem.Application.Services;
+using HRSystem.Infrastructure.Persistence;
+using HRSystem.Infrastructure.Services;
+using HRSystem.Infrastructure.Tenancy;
+using FileStorage.Core;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.AspNetCore.Diagnostics;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Options;
+
+// DateTime values are stored as "timestamp without time zone", whatever their Kind.
+AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+
+var builder = WebApplication.CreateBuilder(args);
+var configuration = builder.Configuration;
+
+var deployment = configuration.GetSection(DeploymentOptions.SectionName).Get<DeploymentOptions>() ?? new DeploymentOptions();
+SecureConfigurationValidator.Validate(configuration, builder.Environment.EnvironmentName, deployment);
+
+// Options of Application/Common, each bound to its section.
+builder.Services.Configure<DeploymentOptions>(configuration.GetSection(DeploymentOptions.SectionName));
+builder.Services.Configure<CloudTrialOptions>(configuration.GetSection(CloudTrialOptions.SectionName));
+builder.Services.Configure<LicenseSigningOptions>(configuration.GetSection(LicenseSigningOptions.SectionName));
+builder.Services.Configure<StandaloneSetupOptions>(configuration.GetSection(StandaloneSetupOptions.SectionName));
+builder.Services.Configure<BackupOptions>(configuration.GetSection(BackupOptions.SectionName));
+builder.Services.Configure<LocalFileStorageOptions>(configuration.GetSection(LocalFileStorageOptions.SectionName));
+builder.Services.Configure<EmailSettings>(configuration.GetSection(nameof(EmailSettings)));
+
+// Databases: the master catalog, and the tenant of the request.
+var masterConnectionString = configuration.GetConnectionString("Master")
+    ?? throw new InvalidOperationException("ConnectionStrings:Master is required.");
+builder.Services.AddSingleton(new TenantConnectionStrings(masterConnectionString));
+builder.Services.AddDbContext<MasterDbContext>(o => o.UseNpgsql(masterConnectionString));
+builder.Services.AddDbContext<TenantDbContext>((sp, o) => o.UseNpgsql(
+    sp.GetRequiredService<TenantProvider>().GetTenantConnectionStringAsync().GetAwaiter().GetResult()
+    ?? throw new InvalidOperationException(
+        $"No tenant is selected for this request; send the {TenantResolutionMiddleware.TenantHeader} header.")));
+builder.Services.AddScoped<TenantContext>();
+builder.Services.AddScoped<TenantProvider>();
+builder.Services.AddScoped<ITenantProvider>(sp => sp.GetRequiredService<TenantProvider>());
+builder.Services.AddScoped(typeof(IRepository<>), typeof(Repository<>));
+builder.Services.AddSingleton<StandaloneStateStore>();
+builder.Services.AddSingleton<IFileStorageService>(sp =>
+{
+    var storage = sp.GetRequiredService<IOptions<LocalFileStorageOptions>>().Value;
+    return new LocalFileStorageService(
+        string.IsNullOrWhiteSpace(storage.RootPath) ? Path.Combine(builder.Environment.ContentRootPath, "uploads") : storage.RootPath,
+        storage.PublicBaseUrl);
+});
+builder.Services.AddMemoryCache();
+
+// Every Application service and every infrastructure class, under each interface of the
+// Application or Domain it implements.
+static void RegisterImplementations(IServiceCollection services, Assembly assembly, Func<Type, bool> include)
+{
+    foreach (var type in assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition && include(t)))
+    {
+        var interfaces = type.GetInterfaces()
+            .Where(i => i.Namespace is "HRSystem.Application.Interfaces" or "HRSystem.Domain.Interfaces")
+            .ToList();
+        foreach (var contract in interfaces)
+            services.AddScoped(contract, type);
+        if (interfaces.Count == 0)
+            services.AddScoped(type);
+    }
+}
+RegisterImplementations(builder.Services, typeof(AuthService).Assembly,
+    t => t.Namespace == "HRSystem.Application.Services" && !t.IsNested && t.GetConstructors().Length > 0);
+builder.Services.AddScoped<DomainEventDispatcher>();
+RegisterImplementations(builder.Services, typeof(Program).Assembly,
+    t => t.Namespace is "HRSystem.Infrastructure.Repositories" or "HRSystem.Infrastructure.Services"
+         && t.GetInterfaces().Any(i => i.Namespace is "HRSystem.Application.Interfaces" or "HRSystem.Domain.Interfaces"));
+builder.Services.AddValidatorsFromAssemblyContaining<HRSystem.Application.Validators.RefreshTokenValidator>(ServiceLifetime.Scoped);
+
+// JWT bearer sign-in with the generator's own key and rules.
+builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer(o =>
+{
+    o.MapInboundClaims = false;
+    o.TokenValidationParameters = new JwtTokenGenerator(configuration).ValidationParameters;
+});
+builder.Services.AddAuthorization();
+
+builder.Services.AddControllers(o => o.Filters.Add<ValidationFilter>());
+
+var app = builder.Build();
+
+app.UseExceptionHandler(errorApp => errorApp.Run(async context =>
+{
+    var error = context.Features.Get<IExceptionHandlerFeature>()?.Error;
+    var message = error?.GetBaseException().Message ?? "An unexpected error occurred.";
+    context.Response.StatusCode = StatusCodes.Status500InternalServerError;
+    await context.Response.WriteAsJsonAsync(new ErrorResponse(message, new List<string> { message }, null));
+}));
+app.UseAuthentication();
+app.UseMiddleware<TenantResolutionMiddleware>();
+app.UseAuthorization();
+app.MapControllers();
+
+await SuperAdminSeed.RunAsync(app.Services);
+await app.RunAsync();
+
+/// <summary>Lets the test host find this program.</summary>
+public partial class Program;
