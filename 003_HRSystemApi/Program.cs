@@ -20,9 +20,6 @@ AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
 var builder = WebApplication.CreateBuilder(args);
 var configuration = builder.Configuration;
 
-var deployment = configuration.GetSection(DeploymentOptions.SectionName).Get<DeploymentOptions>() ?? new DeploymentOptions();
-SecureConfigurationValidator.Validate(configuration, builder.Environment.EnvironmentName, deployment);
-
 // Options of Application/Common, each bound to its section.
 builder.Services.Configure<DeploymentOptions>(configuration.GetSection(DeploymentOptions.SectionName));
 builder.Services.Configure<CloudTrialOptions>(configuration.GetSection(CloudTrialOptions.SectionName));
@@ -33,10 +30,11 @@ builder.Services.Configure<LocalFileStorageOptions>(configuration.GetSection(Loc
 builder.Services.Configure<EmailSettings>(configuration.GetSection(nameof(EmailSettings)));
 
 // Databases: the master catalog, and the tenant of the request.
-var masterConnectionString = configuration.GetConnectionString("Master")
+static string MasterConnectionString(IServiceProvider sp) =>
+    sp.GetRequiredService<IConfiguration>().GetConnectionString("Master")
     ?? throw new InvalidOperationException("ConnectionStrings:Master is required.");
-builder.Services.AddSingleton(new TenantConnectionStrings(masterConnectionString));
-builder.Services.AddDbContext<MasterDbContext>(o => o.UseNpgsql(masterConnectionString));
+builder.Services.AddSingleton(sp => new TenantConnectionStrings(MasterConnectionString(sp)));
+builder.Services.AddDbContext<MasterDbContext>((sp, o) => o.UseNpgsql(MasterConnectionString(sp)));
 builder.Services.AddDbContext<TenantDbContext>((sp, o) => o.UseNpgsql(
     sp.GetRequiredService<TenantProvider>().GetTenantConnectionStringAsync().GetAwaiter().GetResult()
     ?? throw new InvalidOperationException(
@@ -50,45 +48,43 @@ builder.Services.AddSingleton<IFileStorageService>(sp =>
 {
     var storage = sp.GetRequiredService<IOptions<LocalFileStorageOptions>>().Value;
     return new LocalFileStorageService(
-        string.IsNullOrWhiteSpace(storage.RootPath) ? Path.Combine(builder.Environment.ContentRootPath, "uploads") : storage.RootPath,
+        string.IsNullOrWhiteSpace(storage.RootPath) ? Path.Combine(AppContext.BaseDirectory, "uploads") : storage.RootPath,
         storage.PublicBaseUrl);
 });
 builder.Services.AddMemoryCache();
 
 // Every Application service and every infrastructure class, under each interface of the
 // Application or Domain it implements.
-static void RegisterImplementations(IServiceCollection services, Assembly assembly, Func<Type, bool> include)
+static bool IsContract(Type i) => i.Namespace is "HRSystem.Application.Interfaces" or "HRSystem.Domain.Interfaces";
+static void RegisterImplementations(IServiceCollection services, Assembly assembly, params string[] namespaces)
 {
-    foreach (var type in assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition && include(t)))
-    {
-        var interfaces = type.GetInterfaces()
-            .Where(i => i.Namespace is "HRSystem.Application.Interfaces" or "HRSystem.Domain.Interfaces")
-            .ToList();
-        foreach (var contract in interfaces)
+    foreach (var type in assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && !t.IsNested && !t.IsGenericTypeDefinition
+                                                        && namespaces.Contains(t.Namespace)))
+        foreach (var contract in type.GetInterfaces().Where(IsContract))
             services.AddScoped(contract, type);
-        if (interfaces.Count == 0)
-            services.AddScoped(type);
-    }
 }
-RegisterImplementations(builder.Services, typeof(AuthService).Assembly,
-    t => t.Namespace == "HRSystem.Application.Services" && !t.IsNested && t.GetConstructors().Length > 0);
-builder.Services.AddScoped<DomainEventDispatcher>();
+RegisterImplementations(builder.Services, typeof(AuthService).Assembly, "HRSystem.Application.Services");
 RegisterImplementations(builder.Services, typeof(Program).Assembly,
-    t => t.Namespace is "HRSystem.Infrastructure.Repositories" or "HRSystem.Infrastructure.Services"
-         && t.GetInterfaces().Any(i => i.Namespace is "HRSystem.Application.Interfaces" or "HRSystem.Domain.Interfaces"));
+    "HRSystem.Infrastructure.Repositories", "HRSystem.Infrastructure.Services", "HRSystem.Infrastructure.Persistence");
+builder.Services.AddScoped<ShiftAssignmentService>();
+builder.Services.AddScoped<DomainEventDispatcher>();
 builder.Services.AddValidatorsFromAssemblyContaining<HRSystem.Application.Validators.RefreshTokenValidator>(ServiceLifetime.Scoped);
 
 // JWT bearer sign-in with the generator's own key and rules.
-builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer(o =>
+builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer();
+builder.Services.AddOptions<JwtBearerOptions>(JwtBearerDefaults.AuthenticationScheme).Configure<IConfiguration>((o, config) =>
 {
     o.MapInboundClaims = false;
-    o.TokenValidationParameters = new JwtTokenGenerator(configuration).ValidationParameters;
+    o.TokenValidationParameters = new JwtTokenGenerator(config).ValidationParameters;
 });
 builder.Services.AddAuthorization();
 
 builder.Services.AddControllers(o => o.Filters.Add<ValidationFilter>());
 
 var app = builder.Build();
+
+SecureConfigurationValidator.Validate(app.Configuration, app.Environment.EnvironmentName,
+    app.Services.GetRequiredService<IOptions<DeploymentOptions>>().Value);
 
 app.UseExceptionHandler(errorApp => errorApp.Run(async context =>
 {

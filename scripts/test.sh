@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
-# Builds the whole solution and runs the tests.
+# Installs and starts PostgreSQL if needed, builds the whole solution and runs the tests.
 set -euo pipefail
 cd "$(dirname "$0")/.."
+source scripts/postgres.sh
 
 dotnet build HRSystem.sln
 dotnet test HRSystem.sln --no-build

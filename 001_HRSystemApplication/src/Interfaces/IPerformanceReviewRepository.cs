@@ -14,8 +14,8 @@ public interface IPerformanceReviewRepository : IRepository<PerformanceReview>
     Task<PerformanceReview?> GetByCycleAndEmployeeAsync(Guid cycleId, Guid employeeId);
     Task<List<PerformanceReview>> GetByEmployeeAsync(Guid employeeId);
 
-    /// <summary>Returns (draft, pending, approved, rejected) counts; uses indexed aggregation.</summary>
-    Task<(int Draft, int Pending, int Approved, int Rejected)> GetStatusCountsAsync(Guid? cycleId);
+    /// <summary>Returns (total, completed, in progress, not started) counts; uses indexed aggregation.</summary>
+    Task<(int Total, int Completed, int InProgress, int NotStarted)> GetStatusCountsAsync(Guid? cycleId);
 
     /// <summary>Return the N most recently updated reviews for dashboard summary rows.</summary>
     Task<List<PerformanceReview>> GetRecentReviewsAsync(int count);
@@ -38,6 +38,6 @@ public interface IPerformanceReviewRepository : IRepository<PerformanceReview>
     /// <summary>Count active cycles whose period ends within the next <paramref name="withinDays"/> days.</summary>
     Task<int> GetExpiringSoonCountAsync(int withinDays = 14);
 
-    /// <summary>Return up to <paramref name="count"/> reviewers who have PendingReview assignments, along with their employee names.</summary>
-    Task<List<(string PendingCount, string EmployeeName)>> GetPendingReviewersAsync(int count);
+    /// <summary>Return up to <paramref name="count"/> reviewers who have PendingReview assignments: their names and profile pictures.</summary>
+    Task<List<(string EmployeeName, string? ProfilePictureUrl)>> GetPendingReviewersAsync(int count);
 }

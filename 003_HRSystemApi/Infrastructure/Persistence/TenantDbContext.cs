@@ -13,6 +13,14 @@ public class TenantDbContext : DbContext
 
     public TenantDbContext(DbContextOptions<TenantDbContext> options) : base(options) { }
 
+    /// <summary>Stamps UpdatedAt on every changed entity.</summary>
+    public override Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
+    {
+        foreach (var entry in ChangeTracker.Entries<BaseEntity>().Where(e => e.State == EntityState.Modified))
+            entry.Entity.UpdatedAt = DateTime.UtcNow;
+        return base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
+    }
+
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
         var entityTypes = typeof(BaseEntity).Assembly.GetTypes()
@@ -55,6 +63,7 @@ public class TenantDbContext : DbContext
         modelBuilder.Entity<PayrollRun>()
             .HasIndex(r => new { r.PeriodYear, r.PeriodMonth }).IsUnique().HasDatabaseName("UX_PayrollRuns_Period");
         modelBuilder.Entity<Permission>().HasIndex(p => p.PermissionKey).IsUnique();
+        modelBuilder.Entity<NotificationUserState>().HasIndex(s => new { s.NotificationId, s.UserId }).IsUnique();
 
         ModelConventions.Apply(modelBuilder);
     }

@@ -10,7 +10,7 @@ public class ApprovalRequest : BaseEntity
     public ApprovalEntityType EntityType { get; set; }
     public Guid EntityId { get; set; }
     public Guid RequesterId { get; set; }
-    public Employee? Requester { get; set; }
+    public User? Requester { get; set; }
     public int CurrentStepIndex { get; set; }
     public ApprovalStatus Status { get; set; }
     public string? Notes { get; set; }

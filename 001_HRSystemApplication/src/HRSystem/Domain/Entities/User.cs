@@ -18,6 +18,9 @@ public class User : BaseEntity
     public DateTime? LastLoginAt { get; set; }
     public ICollection<UserRole> UserRoles { get; set; } = new List<UserRole>();
 
+    /// <summary>The employee's name, or the sign-in e-mail of an account with no employee.</summary>
+    public string FullName => Employee?.FullName ?? Email ?? string.Empty;
+
     public bool IsLockedOut() => LockoutEnd.HasValue && LockoutEnd.Value > DateTime.UtcNow;
 
     /// <summary>Counts a wrong password; reaching the limit locks the account for the given minutes.</summary>
