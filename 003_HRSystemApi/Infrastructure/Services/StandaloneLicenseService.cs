@@ -158,16 +158,20 @@ public class StandaloneLicenseService : IStandaloneLicenseService
             return (null, "License verification key is not a valid PEM public key");
         }
 
+        var skew = TimeSpan.FromMinutes(LicenseSecurityConstants.MaxClockSkewMinutes);
         var result = new JsonWebTokenHandler().ValidateTokenAsync(token, new TokenValidationParameters
         {
             ValidIssuer = _options.Issuer,
             ValidAudience = _options.Audience,
             IssuerSigningKey = key,
             RequireExpirationTime = requireExpiry,
-            ClockSkew = TimeSpan.FromMinutes(LicenseSecurityConstants.MaxClockSkewMinutes)
+            // A licence without an expiry never expires; the handler would read it as expired.
+            LifetimeValidator = (notBefore, expires, _, _) =>
+                (expires is not { } end || end == DateTime.MinValue || end > DateTime.UtcNow - skew)
+                && (notBefore is not { } start || start <= DateTime.UtcNow + skew)
         }).GetAwaiter().GetResult();
         if (!result.IsValid)
-            return (null, result.Exception is SecurityTokenExpiredException ? "License key has expired" : "License key is not valid");
+            return (null, result.Exception is SecurityTokenInvalidLifetimeException ? "License key has expired or is not valid yet" : "License key is not valid");
         return ((JsonWebToken)result.SecurityToken, null);
     }
 
