@@ -43,13 +43,7 @@ public class AttendanceExceptionRepository : Repository<AttendanceException>, IA
         if (filter.Status.HasValue)
             query = query.Where(x => x.Status == filter.Status.Value);
 
-        var page = Math.Max(filter.Page, 1);
-        var pageSize = filter.PageSize < 1 ? 20 : filter.PageSize;
-        var total = await query.CountAsync();
-        var items = await Sort(query, filter.SortBy, filter.SortDescending)
-            .Skip((page - 1) * pageSize).Take(pageSize)
-            .ToListAsync();
-        return new PagedResult<AttendanceException>(items, total, page, pageSize);
+        return await Sort(query, filter.SortBy, filter.SortDescending).ToPagedResultAsync(filter.Page, filter.PageSize);
     }
 
     public Task<List<AttendanceException>> GetByEmployeeAndDateRangeAsync(Guid employeeId, DateOnly from, DateOnly to) =>

@@ -44,13 +44,7 @@ public class AttendanceLogRepository : Repository<AttendanceLog>, IAttendanceLog
         if (filter.Status.HasValue)
             query = query.Where(l => l.Status == filter.Status.Value);
 
-        var page = Math.Max(filter.Page, 1);
-        var pageSize = filter.PageSize < 1 ? 20 : filter.PageSize;
-        var total = await query.CountAsync();
-        var items = await Sort(query, filter.SortBy, filter.SortDescending)
-            .Skip((page - 1) * pageSize).Take(pageSize)
-            .ToListAsync();
-        return new PagedResult<AttendanceLog>(items, total, page, pageSize);
+        return await Sort(query, filter.SortBy, filter.SortDescending).ToPagedResultAsync(filter.Page, filter.PageSize);
     }
 
     public Task<List<AttendanceLog>> GetByEmployeeAndDateRangeAsync(Guid employeeId, DateOnly from, DateOnly to) =>

@@ -51,13 +51,7 @@ public class DocumentRepository : Repository<Document>, IDocumentRepository
         if (filter.IsActive.HasValue)
             query = query.Where(d => d.IsActive == filter.IsActive.Value);
 
-        var page = Math.Max(filter.Page, 1);
-        var pageSize = filter.PageSize < 1 ? 20 : filter.PageSize;
-        var total = await query.CountAsync();
-        var items = await Sort(query, filter.SortBy, filter.SortDescending)
-            .Skip((page - 1) * pageSize).Take(pageSize)
-            .ToListAsync();
-        return new PagedResult<Document>(items, total, page, pageSize);
+        return await Sort(query, filter.SortBy, filter.SortDescending).ToPagedResultAsync(filter.Page, filter.PageSize);
     }
 
     public Task<List<Document>> SearchAsync(string searchTerm, int limit = 20) =>

@@ -85,13 +85,7 @@ public class EmployeeRepository : Repository<Employee>, IEmployeeRepository
         if (filter.IsActive.HasValue)
             query = query.Where(e => e.IsActive == filter.IsActive.Value);
 
-        var page = Math.Max(filter.Page, 1);
-        var pageSize = filter.PageSize < 1 ? 20 : filter.PageSize;
-        var total = await query.CountAsync();
-        var items = await Sort(query, filter.SortBy, filter.SortDescending)
-            .Skip((page - 1) * pageSize).Take(pageSize)
-            .ToListAsync();
-        return new PagedResult<Employee>(items, total, page, pageSize);
+        return await Sort(query, filter.SortBy, filter.SortDescending).ToPagedResultAsync(filter.Page, filter.PageSize);
     }
 
     public Task<List<Employee>> SearchAsync(string searchTerm, int limit = 20) =>

@@ -68,13 +68,7 @@ public class EventRepository : Repository<Event>, IEventRepository
         if (filter.IsActive.HasValue)
             query = query.Where(e => e.IsActive == filter.IsActive.Value);
 
-        var page = Math.Max(filter.Page, 1);
-        var pageSize = filter.PageSize < 1 ? 20 : filter.PageSize;
-        var total = await query.CountAsync();
-        var items = await Sort(query, filter.SortBy, filter.SortDescending)
-            .Skip((page - 1) * pageSize).Take(pageSize)
-            .ToListAsync();
-        return new PagedResult<Event>(items, total, page, pageSize);
+        return await Sort(query, filter.SortBy, filter.SortDescending).ToPagedResultAsync(filter.Page, filter.PageSize);
     }
 
     private static IOrderedQueryable<Event> Chronological(IQueryable<Event> query) =>

@@ -131,12 +131,6 @@ public class LeaveRequestRepository : Repository<LeaveRequest>, ILeaveRequestRep
         };
     }
 
-    private static async Task<PagedResult<LeaveRequest>> PageAsync(IQueryable<LeaveRequest> ordered, int page, int pageSize)
-    {
-        page = Math.Max(page, 1);
-        pageSize = pageSize < 1 ? 10 : pageSize;
-        var total = await ordered.CountAsync();
-        var items = await ordered.Skip((page - 1) * pageSize).Take(pageSize).ToListAsync();
-        return new PagedResult<LeaveRequest>(items, total, page, pageSize);
-    }
+    private static Task<PagedResult<LeaveRequest>> PageAsync(IQueryable<LeaveRequest> ordered, int page, int pageSize) =>
+        ordered.ToPagedResultAsync(page, pageSize, 10);
 }

@@ -30,14 +30,8 @@ public class OfficeLocationRepository : Repository<OfficeLocation>, IOfficeLocat
             query = query.Where(l => EF.Functions.ILike(l.Name, pattern, SearchPattern.Escape) || EF.Functions.ILike(l.Address!, pattern, SearchPattern.Escape));
         }
 
-        page = Math.Max(page, 1);
-        pageSize = pageSize < 1 ? 20 : pageSize;
-        var total = await query.CountAsync();
-        var items = await query
-            .OrderByDescending(l => l.IsDefault).ThenBy(l => l.Name).ThenBy(l => l.Id)
-            .Skip((page - 1) * pageSize).Take(pageSize)
-            .ToListAsync();
-        return new PagedResult<OfficeLocation>(items, total, page, pageSize);
+        return await query.OrderByDescending(l => l.IsDefault).ThenBy(l => l.Name).ThenBy(l => l.Id)
+            .ToPagedResultAsync(page, pageSize);
     }
 
     public async Task ClearDefaultFlagsAsync(Guid? exceptId = null)

@@ -41,14 +41,8 @@ public class PayrollAdjustmentRepository : Repository<PayrollAdjustment>, IPayro
                     || a.Employee.EmployeeCode.Contains(word) || a.Reason.Contains(word));
         }
 
-        var page = Math.Max(filter.Page, 1);
-        var pageSize = filter.PageSize < 1 ? 20 : filter.PageSize;
-        var total = await query.CountAsync();
-        var items = await query
-            .OrderByDescending(a => a.EffectiveDate).ThenByDescending(a => a.CreatedAt).ThenBy(a => a.Id)
-            .Skip((page - 1) * pageSize).Take(pageSize)
-            .ToListAsync();
-        return new PagedResult<PayrollAdjustment>(items, total, page, pageSize);
+        return await query
+            .OrderByDescending(a => a.EffectiveDate).ThenByDescending(a => a.CreatedAt).ThenBy(a => a.Id).ToPagedResultAsync(filter.Page, filter.PageSize);
     }
 
     public Task<List<PayrollAdjustment>> GetApplicableForRunPeriodAsync(Guid runId, int year, int month) =>

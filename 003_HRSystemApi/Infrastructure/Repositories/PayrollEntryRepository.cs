@@ -115,12 +115,6 @@ public class PayrollEntryRepository : Repository<PayrollEntry>, IPayrollEntryRep
         query.OrderByDescending(e => e.PayrollRun!.PeriodYear).ThenByDescending(e => e.PayrollRun!.PeriodMonth)
             .ThenByDescending(e => e.CreatedAt);
 
-    private static async Task<PagedResult<PayrollEntry>> PageAsync(IQueryable<PayrollEntry> ordered, int page, int pageSize)
-    {
-        page = Math.Max(page, 1);
-        pageSize = pageSize < 1 ? 20 : pageSize;
-        var total = await ordered.CountAsync();
-        var items = await ordered.Skip((page - 1) * pageSize).Take(pageSize).ToListAsync();
-        return new PagedResult<PayrollEntry>(items, total, page, pageSize);
-    }
+    private static Task<PagedResult<PayrollEntry>> PageAsync(IQueryable<PayrollEntry> ordered, int page, int pageSize) =>
+        ordered.ToPagedResultAsync(page, pageSize);
 }

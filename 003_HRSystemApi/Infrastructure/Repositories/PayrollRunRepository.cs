@@ -39,16 +39,8 @@ public class PayrollRunRepository : Repository<PayrollRun>, IPayrollRunRepositor
 
     public Task<PayrollRun?> GetByIdWithEntriesAsync(Guid id) => Set.AsNoTracking().FirstOrDefaultAsync(r => r.Id == id);
 
-    public async Task<PagedResult<PayrollRun>> GetPagedAsync(int page, int pageSize)
-    {
-        page = Math.Max(page, 1);
-        pageSize = pageSize < 1 ? 20 : pageSize;
-        var total = await Set.CountAsync();
-        var items = await ByPeriodDescending(Set.AsNoTracking())
-            .Skip((page - 1) * pageSize).Take(pageSize)
-            .ToListAsync();
-        return new PagedResult<PayrollRun>(items, total, page, pageSize);
-    }
+    public Task<PagedResult<PayrollRun>> GetPagedAsync(int page, int pageSize) =>
+        ByPeriodDescending(Set.AsNoTracking()).ToPagedResultAsync(page, pageSize);
 
     public Task<PayrollRun?> GetLatestAsync() =>
         Set.AsNoTracking().Where(r => r.Status == PayrollRunStatus.Paid)

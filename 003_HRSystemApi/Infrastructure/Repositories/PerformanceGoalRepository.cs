@@ -45,14 +45,8 @@ public class PerformanceGoalRepository : Repository<PerformanceGoal>, IPerforman
         if (filter.DueDateTo.HasValue)
             query = query.Where(g => g.DueDate <= filter.DueDateTo.Value);
 
-        var page = Math.Max(filter.Page, 1);
-        var pageSize = Math.Max(filter.PageSize, 1);
-        var total = await query.CountAsync();
-        var items = await query
-            .OrderBy(g => g.DueDate).ThenBy(g => g.Title).ThenBy(g => g.Id)
-            .Skip((page - 1) * pageSize).Take(pageSize)
-            .ToListAsync();
-        return new PagedResult<PerformanceGoal>(items, total, page, pageSize);
+        return await query.OrderBy(g => g.DueDate).ThenBy(g => g.Title).ThenBy(g => g.Id)
+            .ToPagedResultAsync(filter.Page, filter.PageSize);
     }
 
     public Task<List<PerformanceGoal>> GetByEmployeeAsync(Guid employeeId) =>

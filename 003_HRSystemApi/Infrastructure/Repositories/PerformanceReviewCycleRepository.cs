@@ -19,17 +19,9 @@ public class PerformanceReviewCycleRepository : Repository<PerformanceReviewCycl
 
     public Task<PerformanceReviewCycle?> GetWithReviewsAsync(Guid id) => WithReviews.FirstOrDefaultAsync(c => c.Id == id);
 
-    public async Task<PagedResult<PerformanceReviewCycle>> GetPagedAsync(int page, int pageSize)
-    {
-        page = Math.Max(page, 1);
-        pageSize = Math.Max(pageSize, 1);
-        var total = await Set.CountAsync();
-        var items = await WithReviews
-            .OrderByDescending(c => c.StartDate).ThenBy(c => c.Name).ThenBy(c => c.Id)
-            .Skip((page - 1) * pageSize).Take(pageSize)
-            .ToListAsync();
-        return new PagedResult<PerformanceReviewCycle>(items, total, page, pageSize);
-    }
+    public Task<PagedResult<PerformanceReviewCycle>> GetPagedAsync(int page, int pageSize) =>
+        WithReviews.OrderByDescending(c => c.StartDate).ThenBy(c => c.Name).ThenBy(c => c.Id)
+            .ToPagedResultAsync(page, pageSize);
 
     public Task<List<PerformanceReviewCycle>> GetActiveCyclesAsync() =>
         Set.Include(c => c.Department)

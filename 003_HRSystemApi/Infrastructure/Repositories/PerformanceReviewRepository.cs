@@ -49,15 +49,9 @@ public class PerformanceReviewRepository : Repository<PerformanceReview>, IPerfo
         if (filter.MaxScore.HasValue)
             query = query.Where(r => r.Score <= filter.MaxScore.Value);
 
-        var page = Math.Max(filter.Page, 1);
-        var pageSize = Math.Max(filter.PageSize, 1);
-        var total = await query.CountAsync();
-        var items = await query
-            .OrderByDescending(r => r.Cycle!.StartDate)
+        return await query.OrderByDescending(r => r.Cycle!.StartDate)
             .ThenBy(r => r.Employee!.FirstName).ThenBy(r => r.Employee!.LastName).ThenBy(r => r.Id)
-            .Skip((page - 1) * pageSize).Take(pageSize)
-            .ToListAsync();
-        return new PagedResult<PerformanceReview>(items, total, page, pageSize);
+            .ToPagedResultAsync(filter.Page, filter.PageSize);
     }
 
     public Task<PerformanceReview?> GetByCycleAndEmployeeAsync(Guid cycleId, Guid employeeId) =>
@@ -129,16 +123,11 @@ public class PerformanceReviewRepository : Repository<PerformanceReview>, IPerfo
 
     public async Task<(List<PerformanceReview> Items, int TotalCount)> GetTopPerformersAsync(decimal threshold, int page, int pageSize)
     {
-        page = Math.Max(page, 1);
-        pageSize = Math.Max(pageSize, 1);
-        var query = Detailed.Where(r => r.Score != null && r.Score >= threshold);
-        var total = await query.CountAsync();
-        var items = await query
+        var result = await Detailed.Where(r => r.Score != null && r.Score >= threshold)
             .OrderByDescending(r => r.Score)
             .ThenBy(r => r.Employee!.FirstName).ThenBy(r => r.Employee!.LastName).ThenBy(r => r.Id)
-            .Skip((page - 1) * pageSize).Take(pageSize)
-            .ToListAsync();
-        return (items, total);
+            .ToPagedResultAsync(page, pageSize);
+        return (result.Items, result.TotalCount);
     }
 
     /// <summary>

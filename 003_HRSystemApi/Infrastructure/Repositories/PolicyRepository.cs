@@ -37,13 +37,7 @@ public class PolicyRepository : Repository<Policy>, IPolicyRepository
         if (filter.Status.HasValue)
             query = query.Where(p => p.Status == filter.Status.Value);
 
-        var page = Math.Max(filter.Page, 1);
-        var pageSize = filter.PageSize < 1 ? 20 : filter.PageSize;
-        var total = await query.CountAsync();
-        var items = await Sort(query, filter.SortBy, filter.SortDescending)
-            .Skip((page - 1) * pageSize).Take(pageSize)
-            .ToListAsync();
-        return new PagedResult<Policy>(items, total, page, pageSize);
+        return await Sort(query, filter.SortBy, filter.SortDescending).ToPagedResultAsync(filter.Page, filter.PageSize);
     }
 
     public Task<List<Policy>> SearchAsync(string searchTerm, int limit = 20) =>

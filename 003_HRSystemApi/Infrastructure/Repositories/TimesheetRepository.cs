@@ -44,13 +44,7 @@ public class TimesheetRepository : Repository<Timesheet>, ITimesheetRepository
         if (filter.Status.HasValue)
             query = query.Where(t => t.Status == filter.Status.Value);
 
-        var page = Math.Max(filter.Page, 1);
-        var pageSize = filter.PageSize < 1 ? 20 : filter.PageSize;
-        var total = await query.CountAsync();
-        var items = await Sort(query, filter.SortBy, filter.SortDescending)
-            .Skip((page - 1) * pageSize).Take(pageSize)
-            .ToListAsync();
-        return new PagedResult<Timesheet>(items, total, page, pageSize);
+        return await Sort(query, filter.SortBy, filter.SortDescending).ToPagedResultAsync(filter.Page, filter.PageSize);
     }
 
     public Task<Timesheet?> GetByEmployeeAndPeriodAsync(Guid employeeId, DateOnly periodStart, DateOnly periodEnd) =>
