@@ -11,6 +11,7 @@ using HRSystem.Infrastructure.Tenancy;
 using FileStorage.Core;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Diagnostics;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 
@@ -68,6 +69,7 @@ RegisterImplementations(builder.Services, typeof(Program).Assembly,
     "HRSystem.Infrastructure.Repositories", "HRSystem.Infrastructure.Services", "HRSystem.Infrastructure.Persistence");
 builder.Services.AddScoped<ShiftAssignmentService>();
 builder.Services.AddScoped<DomainEventDispatcher>();
+builder.Services.AddHostedService<ScheduledBackupService>();
 builder.Services.AddValidatorsFromAssemblyContaining<HRSystem.Application.Validators.RefreshTokenValidator>(ServiceLifetime.Scoped);
 
 // JWT bearer sign-in with the generator's own key and rules.
@@ -79,7 +81,20 @@ builder.Services.AddOptions<JwtBearerOptions>(JwtBearerDefaults.AuthenticationSc
 });
 builder.Services.AddAuthorization();
 
-builder.Services.AddControllers(o => o.Filters.Add<ValidationFilter>());
+// The Application's services and validators check required fields (a position's code may be left
+// out, for one), so MVC does not treat non-nullable strings of its DTOs as required.
+builder.Services.AddControllers(o =>
+{
+    o.Filters.Add<ValidationFilter>();
+    o.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true;
+});
+builder.Services.Configure<ApiBehaviorOptions>(o => o.InvalidModelStateResponseFactory = context =>
+{
+    var errors = context.ModelState.Values.SelectMany(v => v.Errors)
+        .Select(e => e.ErrorMessage is { Length: > 0 } message ? message : "The request is not valid.").ToList();
+    return new BadRequestObjectResult(new ErrorResponse(errors.FirstOrDefault() ?? "The request is not valid.", errors, "ValidationFailed"));
+});
+builder.Services.AddHttpContextAccessor();
 
 var app = builder.Build();
 

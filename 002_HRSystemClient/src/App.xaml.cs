@@ -13,7 +13,7 @@ using System.IO;
 
 namespace HRSystem.Client;
 
-public partial class App : Application
+public partial class App : System.Windows.Application
 {
     private ServiceProvider? _serviceProvider;
 

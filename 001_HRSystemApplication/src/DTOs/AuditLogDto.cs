@@ -16,3 +16,5 @@ public record AuditLogDto(
     string UserName,
     string? UserInitials
 );
+
+public record AuditLogUserDto(Guid Id, string Name);

@@ -158,6 +158,11 @@ public class LeaveService : ILeaveService
             return Result<LeaveRequestDetailDto>.Failure("No business days in the selected range");
         }
 
+        if (await OverlapsAnotherRequestAsync(dto.EmployeeId, dto.StartDate, dto.EndDate))
+        {
+            return Result<LeaveRequestDetailDto>.Failure(OverlapMessage);
+        }
+
         try
         {
             // The whole request is charged to its start year, including any days that fall in the
@@ -251,15 +256,36 @@ public class LeaveService : ILeaveService
                 return Result<LeaveRequestDetailDto>.Failure("Only pending requests can be updated");
             }
 
+            if (await OverlapsAnotherRequestAsync(entity.EmployeeId, dto.StartDate, dto.EndDate, entity.Id))
+            {
+                return Result<LeaveRequestDetailDto>.Failure(OverlapMessage);
+            }
+
+            // BusinessDays is recomputed from the new dates. Only Pending requests reach this
+            // point. The days held for the old dates move to the new ones, within the balance.
+            var holidays = await _holidayRepository.GetByDateRangeAsync(dto.StartDate, dto.EndDate);
+            var businessDays = await CountBusinessDaysAsync(dto.StartDate, dto.EndDate, holidays);
+            var oldCredit = GetBalanceCreditDays(entity);
+            var newCredit = GetBalanceCreditDays(dto.IsHalfDay, dto.StartDate, dto.EndDate, businessDays);
+            var balance = await _balanceRepository.GetOrCreateAsync(entity.EmployeeId, dto.Category, dto.StartDate.Year,
+                await GetCategoryEntitlementAsync(entity.Employee!, dto.Category));
+            var available = balance.Remaining
+                + (dto.Category == entity.Category && dto.StartDate.Year == entity.StartDate.Year ? oldCredit : 0);
+            if (available < newCredit)
+            {
+                return Result<LeaveRequestDetailDto>.Failure(
+                    $"Insufficient leave balance. Available: {available} days, Requested: {newCredit} days.");
+            }
+
+            await _balanceRepository.DecrementPendingAsync(entity.EmployeeId, entity.Category, entity.StartDate.Year, oldCredit);
+            await _balanceRepository.IncrementPendingAsync(entity.EmployeeId, dto.Category, dto.StartDate.Year, newCredit);
+
             entity.StartDate = dto.StartDate;
             entity.EndDate = dto.EndDate;
             entity.Category = dto.Category;
             entity.Reason = dto.Reason;
             entity.IsHalfDay = dto.IsHalfDay;
-            // BusinessDays is recomputed from the new dates. Only Pending requests reach this
-            // point.
-            var holidays = await _holidayRepository.GetByDateRangeAsync(dto.StartDate, dto.EndDate);
-            entity.BusinessDays = await CountBusinessDaysAsync(dto.StartDate, dto.EndDate, holidays);
+            entity.BusinessDays = businessDays;
 
             await _leaveRepository.UpdateAsync(entity);
             await _unitOfWork.SaveChangesAsync();
@@ -487,7 +513,8 @@ public class LeaveService : ILeaveService
             var requests = await _leaveRepository.GetOverlappingMonthAsync(year, month, departmentId);
 
             var entryMap = new Dictionary<int, List<LeaveCalendarEntryDto>>();
-            foreach (var r in requests)
+            // The repository returns every status; the calendar shows approved leave only.
+            foreach (var r in requests.Where(r => r.Status == LeaveRequestStatus.Approved))
             {
                 // Each request is clipped to the month, so only the days inside it get entries.
                 var segStart = MaxDate(r.StartDate, new DateOnly(year, month, 1));
@@ -674,11 +701,13 @@ public class LeaveService : ILeaveService
             // check, and ApprovePendingAsync is still called.
             if (status == LeaveRequestStatus.Approved)
             {
+                // The request's own held days count as available: they are part of Pending.
                 var balance = await _balanceRepository.GetAsync(entity.EmployeeId, entity.Category, year);
-                if (balance is not null && balance.Remaining < days)
+                var available = balance is null ? 0 : balance.Remaining + Math.Min(balance.Pending, days);
+                if (balance is not null && available < days)
                 {
                     return Result<LeaveRequestDetailDto>.Failure(
-                        $"Insufficient leave balance. Available: {balance.Remaining} days, Requested: {days} days.");
+                        $"Insufficient leave balance. Available: {available} days, Requested: {days} days.");
                 }
 
                 // The balance is moved before the status change so that both are written by the
@@ -1000,6 +1029,16 @@ public class LeaveService : ILeaveService
             hours,
             holidays.Select(h => h.Date));
     }
+
+    private const string OverlapMessage = "The employee already has a leave request overlapping these dates";
+
+    /// <summary>
+    /// A pending or approved request of the employee, other than <paramref name="exceptId"/>,
+    /// sharing a day with the range.
+    /// </summary>
+    private async Task<bool> OverlapsAnotherRequestAsync(Guid employeeId, DateOnly start, DateOnly end, Guid exceptId = default) =>
+        (await _leaveRepository.FindAsync(x => x.EmployeeId == employeeId && x.Id != exceptId
+            && x.Status != LeaveRequestStatus.Rejected && x.StartDate <= end && x.EndDate >= start)).Count > 0;
 
     private static DateOnly MaxDate(DateOnly a, DateOnly b) => a >= b ? a : b;
 

@@ -213,14 +213,9 @@ namespace HRSystem.Application.Services
                     Currency = string.IsNullOrWhiteSpace(profile?.Currency) ? "EGP" : profile.Currency
                 };
 
-                await _payrollRunRepository.AddAsync(run);
-                _logger.LogInformation("Created payroll run {RunId} for {Year}-{Month}", run.Id, run.PeriodYear, run.PeriodMonth);
-                await NotifyAsync("Payroll Run Created",
-                    $"Payroll run for {run.PeriodYear}-{run.PeriodMonth:D2} has been created.",
-                    NotificationType.System, run.Id, nameof(PayrollRun));
-
                 try
                 {
+                    await _payrollRunRepository.AddAsync(run);
                     await _unitOfWork.SaveChangesAsync();
                 }
                 catch (Exception ex) when (IsUniquePeriodConflict(ex))
@@ -229,6 +224,10 @@ namespace HRSystem.Application.Services
                     return Result<PayrollRunDto>.Failure("A payroll run already exists for this period.");
                 }
 
+                _logger.LogInformation("Created payroll run {RunId} for {Year}-{Month}", run.Id, run.PeriodYear, run.PeriodMonth);
+                await NotifyAsync("Payroll Run Created",
+                    $"Payroll run for {run.PeriodYear}-{run.PeriodMonth:D2} has been created.",
+                    NotificationType.System, run.Id, nameof(PayrollRun));
                 return Result<PayrollRunDto>.Success(MapRun(run));
             }
             catch (Exception ex)

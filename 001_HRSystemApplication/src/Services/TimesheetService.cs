@@ -179,7 +179,8 @@ public class TimesheetService : ITimesheetService
                 var lateMinutesTotal = logs.Sum(l => l.LateMinutes);
                 var overtimeMinutesTotal = logs.Sum(l => l.OvertimeMinutes);
                 var earlyMinutesTotal = logs.Sum(l => l.EarlyDepartureMinutes);
-                var missingCheckoutDays = exceptions.Count(x => x.ExceptionType == AttendanceExceptionType.MissingCheckout);
+                var missingCheckoutDays = exceptions.Count(x => x.ExceptionType == AttendanceExceptionType.MissingCheckout
+                                                                && x.Status == AttendanceExceptionStatus.Pending);
 
                 // Calculate metrics
                 var totalWorkHours = summary.TotalHoursInPeriod;

@@ -17,7 +17,7 @@ public class BoolToErrorBorderConverter : IValueConverter
     {
         // Theme resources win. The fixed brushes are used only when the key is missing or is not a
         // Brush.
-        var resources = Application.Current?.Resources;
+        var resources = System.Windows.Application.Current?.Resources;
         // Only a boxed true selects the error brush. Null or non-bool values get the normal
         // border.
         if (value is bool hasError && hasError)

@@ -27,7 +27,7 @@ public sealed class EmploymentTypeStringLocalizeConverter : IValueConverter
         // A key missing from resources, or no running Application, falls back to the raw value.
         // Null becomes an empty string.
         if (key != null &&
-            Application.Current?.Resources[key] is string localized)
+            System.Windows.Application.Current?.Resources[key] is string localized)
             return localized;
 
         return value ?? string.Empty;

@@ -141,12 +141,12 @@ public class CompanySetupService : ICompanySetupService
         foreach (var dept in departments)
         {
             if (dept.Head != null && dept.Head.Id == null && seen.Add(dept.Head.Name))
-                result.Add(new SetupEmployeeDto(dept.Head.Name, dept.Head.Title, dept.Name, IsManager: true));
+                result.Add(new SetupEmployeeDto(dept.Head.Name, dept.Head.Title, dept.Name, IsHead: true));
 
             foreach (var member in dept.Members)
             {
                 if (member.Id == null && seen.Add(member.Name))
-                    result.Add(new SetupEmployeeDto(member.Name, member.Title, dept.Name, IsManager: false));
+                    result.Add(new SetupEmployeeDto(member.Name, member.Title, dept.Name, IsHead: false));
             }
         }
 
@@ -167,9 +167,9 @@ public class CompanySetupService : ICompanySetupService
             IsWorkingDay: day.IsOpen,
             StartTime: startTime,
             EndTime: endTime,
-            OffStartTime: null,
-            OffEndTime: null,
-            BreakDuration: null);
+            BreakStartTime: null,
+            BreakEndTime: null,
+            TotalWorkingHours: null);
     }
 
     private static CreateDepartmentDto MapDepartment(DepartmentItem dept, int index)
@@ -181,7 +181,8 @@ public class CompanySetupService : ICompanySetupService
             Description: string.IsNullOrWhiteSpace(dept.Description) ? null : dept.Description,
             ParentDepartmentId: null,
             ManagerId: null,
-            SortOrder: index + 1);
+            SortOrder: index + 1,
+            Color: null);
     }
 
     private static CreateHolidayDto MapHoliday(HolidayItem holiday)

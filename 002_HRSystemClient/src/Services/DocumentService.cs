@@ -1,3 +1,4 @@
+using System.IO;
 using HRSystem.Application.Common;
 using HRSystem.Application.DTOs;
 using HRSystem.Domain.Enums;

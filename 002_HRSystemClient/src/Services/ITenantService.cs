@@ -18,7 +18,8 @@ public interface ITenantService
     Task<TenantPublicDto?> GetTenantInfoAsync(string domain);
 
     /// <summary>
-    /// Set current tenant for all subsequent requests
+    /// Set current tenant for all subsequent requests. Setting, reading and clearing the current
+    /// tenant are all synchronous.
     /// </summary>
     void SetCurrentTenant(string tenantDomain);
 

@@ -1399,7 +1399,7 @@ public partial class CompanySetupViewModel : ObservableObject
         {
             var result = await _companySetupService.SubmitSetupAsync(
                 companyName: CompanyName,
-                phoneNumber: string.IsNullOrWhiteSpace(PhoneNumber) ? null : PhoneNumber,
+                phone: string.IsNullOrWhiteSpace(PhoneNumber) ? null : PhoneNumber,
                 country: SelectedCountry,
                 businessHours: BusinessHours,
                 departments: Departments,

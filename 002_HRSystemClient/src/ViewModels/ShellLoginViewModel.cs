@@ -179,7 +179,7 @@ public partial class ShellLoginViewModel : ObservableObject
         {
             // This is always an online check, because the tenant step is shown only outside
             // standalone mode.
-            var result = await _sessionManager.ValidateTenantAsync(TenantDomain, isStandaloneMode: false);
+            var result = await _sessionManager.ValidateTenantAsync(TenantDomain, allowExpired: false);
             if (result.IsValid)
             {
                 _tenantName = result.TenantName ?? string.Empty;

@@ -1,5 +1,6 @@
 using HRSystem.Domain.Common;
 using HRSystem.Domain.Entities;
+using HRSystem.Infrastructure.Services;
 using Microsoft.EntityFrameworkCore;
 
 namespace HRSystem.Infrastructure.Persistence;
@@ -11,15 +12,68 @@ public class TenantDbContext : DbContext
 {
     private static readonly Type[] MasterTypes = { typeof(Tenant), typeof(TenantUser) };
 
-    public TenantDbContext(DbContextOptions<TenantDbContext> options) : base(options) { }
+    private static readonly Type[] NotAudited =
+    {
+        typeof(AuditLog), typeof(RefreshToken), typeof(PasswordResetCode), typeof(PasswordHistory),
+        typeof(Notification), typeof(NotificationUserState), typeof(OutboxMessage)
+    };
 
-    /// <summary>Stamps UpdatedAt on every changed entity.</summary>
-    public override Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
+    private readonly IHttpContextAccessor? _http;
+
+    public TenantDbContext(DbContextOptions<TenantDbContext> options, IHttpContextAccessor? http = null) : base(options) =>
+        _http = http;
+
+    /// <summary>
+    /// Stamps UpdatedAt on every changed entity and, when SecuritySettings.AuditLogging is on,
+    /// writes an audit row for each change a signed-in user makes.
+    /// </summary>
+    public override async Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
     {
         foreach (var entry in ChangeTracker.Entries<BaseEntity>().Where(e => e.State == EntityState.Modified))
             entry.Entity.UpdatedAt = DateTime.UtcNow;
-        return base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
+        await AuditAsync(cancellationToken);
+        return await base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
     }
+
+    private async Task AuditAsync(CancellationToken cancellationToken)
+    {
+        var http = _http?.HttpContext;
+        if (!Guid.TryParse(http?.User.FindFirst(JwtTokenGenerator.UserIdClaim)?.Value, out var userId))
+            return;
+        var changes = ChangeTracker.Entries<BaseEntity>()
+            .Where(e => e.State is EntityState.Added or EntityState.Modified or EntityState.Deleted
+                        && !NotAudited.Contains(e.Entity.GetType()))
+            .ToList();
+        if (changes.Count == 0 || !await Set<SecuritySettings>().AsNoTracking().AnyAsync(s => s.AuditLogging, cancellationToken))
+            return;
+
+        foreach (var entry in changes)
+        {
+            var type = entry.Entity.GetType().Name;
+            var action = entry.State switch { EntityState.Added => "Create", EntityState.Deleted => "Delete", _ => "Update" };
+            Add(new AuditLog
+            {
+                UserId = userId,
+                Action = action,
+                Entity = AuditModule(type),
+                EntityId = entry.Entity.Id,
+                Details = $"{type} {action.ToLowerInvariant()}d",
+                IpAddress = http!.Connection.RemoteIpAddress?.ToString(),
+                UserAgent = http.Request.Headers.UserAgent.ToString(),
+                Timestamp = DateTime.UtcNow
+            });
+        }
+    }
+
+    /// <summary>The module an audit row is filed under, as the audit-log screen filters them.</summary>
+    private static string AuditModule(string type) => type switch
+    {
+        _ when type.StartsWith("Payroll") => "Payroll",
+        _ when type.StartsWith("Attendance") || type is "Timesheet" or "WorkShift" or "ShiftAssignment" or "OfficeLocation" => "Attendance",
+        _ when type.StartsWith("Recruitment") || type == "JobOpening" => "Recruitment",
+        "CompanyProfile" or "BusinessHours" or "SecuritySettings" or "NotificationSettings" or "NotificationEventTrigger" => "Settings",
+        _ => ModelConventions.Pluralize(type)
+    };
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
@@ -64,6 +118,7 @@ public class TenantDbContext : DbContext
             .HasIndex(r => new { r.PeriodYear, r.PeriodMonth }).IsUnique().HasDatabaseName("UX_PayrollRuns_Period");
         modelBuilder.Entity<Permission>().HasIndex(p => p.PermissionKey).IsUnique();
         modelBuilder.Entity<NotificationUserState>().HasIndex(s => new { s.NotificationId, s.UserId }).IsUnique();
+        modelBuilder.Entity<NotificationSettings>().Navigation(s => s.EventTriggers).AutoInclude();
 
         ModelConventions.Apply(modelBuilder);
     }

@@ -14,7 +14,7 @@ namespace HRSystem.Infrastructure.Services;
 /// <summary>
 /// Creates each tenant's PostgreSQL database with the schema of the model, and seeds it: the
 /// permission catalog (every module × View/Create/Update/Delete), the "System Administrator" role
-/// with every permission, the "Employee" role with self-service ones, default security and
+/// with every permission, the "Employee" role with the calendar's, default security and
 /// notification settings and, when given, an administrator account.
 /// </summary>
 public class TenantProvisioningService : ITenantProvisioningService
@@ -22,11 +22,9 @@ public class TenantProvisioningService : ITenantProvisioningService
     public const string AdministratorRole = "System Administrator";
     public const string EmployeeRole = "Employee";
     private static readonly string[] Actions = { "View", "Create", "Update", "Delete" };
-    private static readonly string[] EmployeePermissions =
-    {
-        "Dashboard.View", "Attendance.View", "Attendance.Create", "Leaves.View", "Leaves.Create",
-        "Documents.View", "Holidays.View", "Events.View", "Performance.View", "Payroll.View"
-    };
+    // Employees reach their own leave, attendance, payroll and profile through the self-service
+    // routes, which need no permission; these let them see the company-wide calendar.
+    private static readonly string[] EmployeePermissions = { "Dashboard.View", "Holidays.View", "Events.View" };
 
     private readonly TenantProvider _tenantProvider;
     private readonly MasterDbContext _master;

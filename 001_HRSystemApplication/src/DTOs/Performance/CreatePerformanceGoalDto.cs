@@ -37,3 +37,9 @@ public record PerformanceGoalFilterDto
     public DateOnly? DueDateFrom { get; init; }
     public DateOnly? DueDateTo { get; init; }
 }
+
+/// <summary>The slider's new progress, 0 to 100.</summary>
+public record UpdateGoalProgressDto
+{
+    public int Progress { get; init; }
+}

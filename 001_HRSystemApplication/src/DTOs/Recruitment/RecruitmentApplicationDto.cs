@@ -3,24 +3,24 @@ using System.Collections.Generic;
 namespace HRSystem.Application.DTOs.Recruitment
 {
     /// <summary>
-    /// Salary bounds, CV link, CV document id and recruiter notes are nullable and may be left out;
-    /// the other text members are declared non-nullable.
+    /// Only the job, name and email are required; every other member may be left out (a form's
+    /// blank fields arrive as null).
     /// </summary>
     public record CreateRecruitmentApplicationDto(
         System.Guid JobOpeningId,
         string FullName,
         string Email,
-        string Phone,
-        string LinkedInUrl,
-        string Location,
-        string ProfessionalTitle,
-        string Summary,
-        List<string> Skills,
-        List<ExperienceEntryDto> Experience,
+        string? Phone,
+        string? LinkedInUrl,
+        string? Location,
+        string? ProfessionalTitle,
+        string? Summary,
+        List<string>? Skills,
+        List<ExperienceEntryDto>? Experience,
         decimal Rating,
-        string AvatarColor,
-        string ApplicationSource,
-        string CurrentCompany,
+        string? AvatarColor,
+        string? ApplicationSource,
+        string? CurrentCompany,
         decimal? ExpectedSalaryMin,
         decimal? ExpectedSalaryMax,
         string? CvUrl,

@@ -273,14 +273,14 @@ public partial class CalendarViewModel : ObservableObject, IRefreshable
     private void AddEvent()
     {
         WeakReferenceMessenger.Default.Send(
-            new OpenCreateEventDrawerMessage(Date: null, EventIdToEdit: null));
+            new OpenCreateEventDrawerMessage(Date: null, EventId: null));
     }
 
     [RelayCommand]
     private void AddEventOnDate(DateTime date)
     {
         WeakReferenceMessenger.Default.Send(
-            new OpenCreateEventDrawerMessage(Date: date, EventIdToEdit: null));
+            new OpenCreateEventDrawerMessage(Date: date, EventId: null));
     }
 
     [RelayCommand]
@@ -316,7 +316,7 @@ public partial class CalendarViewModel : ObservableObject, IRefreshable
         // The detail modal closes before the drawer opens, so both are never shown together.
         CloseEventDetail();
         WeakReferenceMessenger.Default.Send(
-            new OpenCreateEventDrawerMessage(Date: null, EventIdToEdit: eventId));
+            new OpenCreateEventDrawerMessage(Date: null, EventId: eventId));
     }
 
     [RelayCommand]

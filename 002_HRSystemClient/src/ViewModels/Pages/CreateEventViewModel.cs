@@ -550,13 +550,13 @@ namespace HRSystem.Client.ViewModels.Pages
                         EndDate: endUtc,
                         Location: string.IsNullOrWhiteSpace(Location) ? null : Location.Trim(),
                         Type: eventType,
-                        IsPublicHoliday: isHoliday,
+                        IsAllDay: isHoliday,
                         IsRecurring: false,
-                        HolidayRegion: null,
+                        RecurrencePattern: null,
                         Color: isHoliday ? defaultHolidayColor : null,
                         IsActive: _editingIsActive,
                         DepartmentId: primaryDepartmentId,
-                        ParticipantIds: participantIds,
+                        ParticipantEmployeeIds: participantIds,
                         EmailNotification: EmailNotification,
                         PushNotification: PushNotification);
 
@@ -572,12 +572,12 @@ namespace HRSystem.Client.ViewModels.Pages
                         EndDate: endUtc,
                         Location: string.IsNullOrWhiteSpace(Location) ? null : Location.Trim(),
                         Type: eventType,
-                        IsPublicHoliday: isHoliday,
+                        IsAllDay: isHoliday,
                         IsRecurring: false,
-                        HolidayRegion: null,
+                        RecurrencePattern: null,
                         Color: isHoliday ? defaultHolidayColor : null,
                         DepartmentId: primaryDepartmentId,
-                        ParticipantIds: participantIds,
+                        ParticipantEmployeeIds: participantIds,
                         EmailNotification: EmailNotification,
                         PushNotification: PushNotification);
 
@@ -620,15 +620,15 @@ namespace HRSystem.Client.ViewModels.Pages
                         SearchTerm: null,
                         DepartmentId: null,
                         PositionId: null,
-                        Status: null,
-                        Type: null,
-                        JoinDateFrom: null,
-                        JoinDateTo: null,
+                        EmploymentStatus: null,
+                        EmploymentType: null,
+                        HireDateFrom: null,
+                        HireDateTo: null,
                         IsActive: true,
                         Page: page,
                         PageSize: pageSize,
                         SortBy: "FullName",
-                        IsDescending: false)));
+                        SortDescending: false)));
 
                 foreach (var e in employees)
                     employeeIds.Add(e.Id);

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -367,7 +368,7 @@ public partial class DocumentsViewModel : ObservableObject, IRefreshable, IUploa
                 description: null,
                 category: category,
                 expiryDate: expiry,
-                filePath: UploadedFileName);
+                localFilePath: UploadedFileName);
 
             if (result is not null)
             {
@@ -397,7 +398,7 @@ public partial class DocumentsViewModel : ObservableObject, IRefreshable, IUploa
         var saveOptions = new SaveFileDialogOptions(
             Title: "Save Document",
             Filter: "All Files|*.*",
-            DefaultFileName: document.FileName);
+            FileName: document.FileName);
 
         var savePath = _fileDialogService.ShowSaveFileDialog(saveOptions);
 

@@ -12,7 +12,6 @@ using HRSystem.Client.ViewModels.Navigation;
 using HRSystem.Client.ViewModels.Pages.Employee;
 using HRSystem.Client.ViewModels.Pages.WizardSteps;
 using HRSystem.Domain.Enums;
-using HRSystem.Domain.Shared;
 using MessageBox = System.Windows.MessageBox;
 
 namespace HRSystem.Client.ViewModels.Pages
@@ -431,61 +430,58 @@ namespace HRSystem.Client.ViewModels.Pages
             return new CreateEmployeeDto(
                 FirstName: _step1.FirstName.Trim(),
                 LastName: _step1.LastName.Trim(),
-                WorkEmail: _step1.WorkEmail.Trim(),
-                WorkPhoneNumber: null,
-                EmployeeNumber: string.IsNullOrWhiteSpace(_step2.EmployeeId) ? null : _step2.EmployeeId.Trim(),
+                Email: _step1.WorkEmail.Trim(),
+                MiddleName: null,
+                EmployeeCode: string.IsNullOrWhiteSpace(_step2.EmployeeId) ? null : _step2.EmployeeId.Trim(),
                 DateOfBirth: dob,
                 Gender: ParseGender(_step1.SelectedGender),
                 NationalId: string.IsNullOrWhiteSpace(_step1.IdNumber) ? null : _step1.IdNumber.Trim(),
                 PassportNumber: null,
                 MaritalStatus: null,
                 Nationality: string.IsNullOrWhiteSpace(_step1.SelectedNationality) ? null : _step1.SelectedNationality,
-                City: null,
+                TaxId: null,
                 IdentityType: ParseIdentityType(_step1.SelectedIdentityType),
                 PhoneNumber: string.IsNullOrWhiteSpace(_step1.FullPhoneNumber) ? null : _step1.FullPhoneNumber,
-                Address: null,
+                MobileNumber: null,
                 PersonalEmail: string.IsNullOrWhiteSpace(_step1.PersonalEmail) ? null : _step1.PersonalEmail.Trim(),
-                Location: string.IsNullOrWhiteSpace(_step1.Location) ? null : _step1.Location.Trim(),
-                EmergencyContactName: null,
-                EmergencyContactRelation: null,
-                EmergencyContactPhone: null,
-                TaxIdentificationNumber: null,
-                InsuranceNumber: null,
-                LastWorkingDate: null,
-                TerminationDate: null,
-                Status: EmploymentStatus.Active,
-                ContractType: contractType,
-                ContractLocation: _step2.SelectedWorkLocation,
+                Address: null,
+                City: string.IsNullOrWhiteSpace(_step1.Location) ? null : _step1.Location.Trim(),
+                State: null,
+                Country: null,
+                PostalCode: null,
+                HireDate: contractStart,
+                ProbationEndDate: null,
+                EmploymentStatus: EmploymentStatus.Active,
+                EmploymentType: contractType,
+                WorkLocation: _step2.SelectedWorkLocation,
                 ContractStartDate: contractStart,
                 ContractEndDate: contractEnd,
-                ContractDurationMonths: null,
-                ContractFileUrl: null,
-                ProbationPeriodNotes: null,
-                WorkHours: string.IsNullOrWhiteSpace(_step2.WorkHours) ? null : _step2.WorkHours.Trim(),
+                AnnualLeaveDays: null,
+                JoinAnnouncement: null,
+                Headquarters: null,
+                WorkingHours: string.IsNullOrWhiteSpace(_step2.WorkHours) ? null : _step2.WorkHours.Trim(),
                 DepartmentId: deptId,
                 PositionId: posId,
                 JobLevel: string.IsNullOrWhiteSpace(_step2.SelectedJobLevel)
                     ? null
                     : _step2.SelectedJobLevel.Trim(),
-                DirectManagerId: ResolveManagerId(_step2.DirectManager),
-                SecondaryManagerId: null,
-                BaseSalary: salary,
-                Currency: "EGP",
-                SalaryPaymentFrequency: string.IsNullOrWhiteSpace(_step2.SelectedPayFrequency)
+                ManagerId: ResolveManagerId(_step2.DirectManager),
+                WorkShiftId: null,
+                Salary: salary,
+                SalaryCurrency: "EGP",
+                PayFrequency: string.IsNullOrWhiteSpace(_step2.SelectedPayFrequency)
                     ? null
                     : _step2.SelectedPayFrequency.Trim(),
-                SalaryPaymentMethod: null,
                 BankName: null,
-                BankBranch: null,
                 BankAccountNumber: null,
-                IBAN: null,
-                EmergencyContactNumber: string.IsNullOrWhiteSpace(_step1.FullEmergencyNumber) ? null : _step1.FullEmergencyNumber,
-                PhotoFilePath: _step1.PhotoPath,
-                BiometricBadgeId: null,
-                CreateSystemUser: _step3.IsSystemLoginEnabled,
-                SelectedRoleId: _step3.ResolveSelectedRoleId(),
-                null
-            );
+                BankRoutingNumber: null,
+                EmergencyContactName: null,
+                EmergencyContactRelation: null,
+                EmergencyContactPhone: string.IsNullOrWhiteSpace(_step1.FullEmergencyNumber) ? null : _step1.FullEmergencyNumber,
+                ProfilePictureUrl: _step1.PhotoPath,
+                Notes: null,
+                EnableSystemLogin: _step3.IsSystemLoginEnabled,
+                RoleId: _step3.ResolveSelectedRoleId());
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using HRSystem.Client.Commands;
 
 namespace HRSystem.Client.ViewModels.Pages
 {

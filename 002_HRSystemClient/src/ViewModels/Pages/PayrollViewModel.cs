@@ -973,7 +973,7 @@ public partial class PayrollViewModel : ObservableObject, IRefreshable
             if (_editingAdjustmentId.HasValue)
             {
                 var updateDto = new UpdatePayrollAdjustmentDto(
-                    RunId: _currentRunId,
+                    PayrollRunId: _currentRunId,
                     AdjustmentType: adjustmentType,
                     Amount: AdjAmount.Value,
                     EffectiveDate: DateOnly.FromDateTime(AdjEffectiveDate ?? DateTime.Today),
@@ -985,7 +985,7 @@ public partial class PayrollViewModel : ObservableObject, IRefreshable
                 // A blank reason is sent as "-".
                 var dto = new CreatePayrollAdjustmentDto(
                     EmployeeId: employeeId,
-                    RunId: _currentRunId,
+                    PayrollRunId: _currentRunId,
                     AdjustmentType: adjustmentType,
                     Amount: AdjAmount.Value,
                     EffectiveDate: DateOnly.FromDateTime(AdjEffectiveDate ?? DateTime.Today),

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using HRSystem.Application.DTOs;
 using HRSystem.Client.Services;
-using HRSystem.Client.ViewModels.Base;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;

@@ -219,10 +219,10 @@ public partial class AttendanceDashboardViewModel : ObservableObject
                 DateFrom: null,
                 DateTo: null,
                 Status: null,
-                PageNumber: 1,
+                Page: 1,
                 PageSize: 5,
-                SortColumn: "Date",
-                SortAscending: true);
+                SortBy: "Date",
+                SortDescending: false);
 
             var result = await _attendanceService.GetLogsAsync(filter);
 

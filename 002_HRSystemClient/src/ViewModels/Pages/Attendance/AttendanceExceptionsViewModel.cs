@@ -251,14 +251,14 @@ public partial class AttendanceExceptionsViewModel(
                 SearchTerm: string.IsNullOrWhiteSpace(ExceptionsSearchText) ? null : ExceptionsSearchText,
                 EmployeeId: null,
                 DepartmentId: deptId,
-                FromDate: filterDate,
-                ToDate: filterDate,
+                DateFrom: filterDate,
+                DateTo: filterDate,
                 ExceptionType: SelectedExceptionType,
                 Status: null,
-                PageNumber: ExceptionsCurrentPage,
+                Page: ExceptionsCurrentPage,
                 PageSize: 20,
                 SortBy: "Date",
-                IsDescending: true);
+                SortDescending: true);
             var listTask = _attendanceService.GetExceptionsAsync(filter);
 
             // If either call throws, neither result is applied and the catch reports the error.
@@ -345,16 +345,16 @@ public partial class AttendanceExceptionsViewModel(
 
         ExceptionStats.Add(new ExceptionStatCard(
             Title: AttendanceStrings.TotalExceptions, Value: s.TotalExceptions.ToString(),
-            Color: "#0F172A", Description: changeText, DescriptionColor: changeColor));
+            ValueColor: "#0F172A", Subtitle: changeText, SubtitleColor: changeColor));
         ExceptionStats.Add(new ExceptionStatCard(
             Title: AttendanceStrings.MissingOutPunch, Value: s.MissingOutPunchCount.ToString(),
-            Color: "#0D4EBC", Description: $"{s.MissingOutPunchPercentage:F0}% {AttendanceStrings.OfTotal}", DescriptionColor: "#94A3B8"));
+            ValueColor: "#0D4EBC", Subtitle: $"{s.MissingOutPunchPercentage:F0}% {AttendanceStrings.OfTotal}", SubtitleColor: "#94A3B8"));
         ExceptionStats.Add(new ExceptionStatCard(
             Title: AttendanceStrings.Conflicts, Value: s.ConflictCount.ToString(),
-            Color: "#DC2626", Description: AttendanceStrings.OverlapsDuplicates, DescriptionColor: "#94A3B8"));
+            ValueColor: "#DC2626", Subtitle: AttendanceStrings.OverlapsDuplicates, SubtitleColor: "#94A3B8"));
         ExceptionStats.Add(new ExceptionStatCard(
             Title: AttendanceStrings.AvgResolutionTime, Value: $"{s.AverageResolutionTimeHours:F1}h",
-            Color: "#0F172A", Description: AttendanceStrings.ResolutionPerformance, DescriptionColor: "#22C55E"));
+            ValueColor: "#0F172A", Subtitle: AttendanceStrings.ResolutionPerformance, SubtitleColor: "#22C55E"));
     }
 
     public void RefreshLocalized()

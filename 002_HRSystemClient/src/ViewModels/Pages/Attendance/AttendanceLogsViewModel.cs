@@ -279,7 +279,7 @@ public partial class AttendanceLogsViewModel : ObservableObject
                 DateFrom: dateFrom,
                 DateTo: dateFrom,
                 Status: status,
-                PageNumber: LogsCurrentPage,
+                Page: LogsCurrentPage,
                 PageSize: PageSize,
                 SortBy: "Date",
                 SortDescending: true);

@@ -9,7 +9,6 @@ using HRSystem.Client.Helpers;
 using HRSystem.Client.Models;
 using HRSystem.Client.Services;
 using HRSystem.Client.ViewModels.Navigation;
-using HRSystem.Client.ViewModels.Shell;
 
 namespace HRSystem.Client.ViewModels.Pages.Employee;
 
@@ -731,7 +730,7 @@ public partial class EmployeeDepartmentsViewModel : ObservableObject
         var targetPath = _fileDialogService.ShowSaveFileDialog(new SaveFileDialogOptions(
             Title: Res("Dept_SaveCatalogTitle"),
             Filter: "PDF (*.pdf)|*.pdf",
-            DefaultFileName: HrCatalogFileName));
+            FileName: HrCatalogFileName));
 
         // An empty path means the dialog was cancelled.
         if (string.IsNullOrWhiteSpace(targetPath))

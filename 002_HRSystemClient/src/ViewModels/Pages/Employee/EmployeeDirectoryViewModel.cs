@@ -454,7 +454,7 @@ public partial class EmployeeDirectoryViewModel : ObservableObject
         return new EmployeeFilterDto(
             SearchTerm: string.IsNullOrWhiteSpace(SearchText) ? null : SearchText.Trim(),
             DepartmentId: departmentId,
-            LinkedBossEmployeeId: null,
+            PositionId: null,
             EmploymentStatus: empStatus,
             EmploymentType: empType,
             HireDateFrom: null,

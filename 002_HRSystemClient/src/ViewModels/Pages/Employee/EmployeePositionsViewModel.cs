@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using HRSystem.Application.DTOs;
 using HRSystem.Client.Helpers;
 using HRSystem.Client.Models;
@@ -206,8 +207,8 @@ public partial class EmployeePositionsViewModel : ObservableObject
         // The export covers every filtered row, not only the current page. Salaries use two
         // decimals and missing values become empty cells.
         _ = _csvExport.TrySaveCsv(
-            title: "Export Positions",
-            suggestedFileName: "positions.csv",
+            dialogTitle: "Export Positions",
+            defaultFileName: "positions.csv",
             headers: new[] { "Title", "Code", "Department", "Employees", "Min Salary", "Max Salary", "Currency", "Experience (Years)", "Status" },
             rows: filteredPositions.Select(p => new[]
             {

@@ -129,8 +129,7 @@ public partial class EmployeeProfileDocumentsViewModel : ObservableObject, IUplo
     {
         var file = _fileDialogService.ShowOpenFileDialog(new OpenFileDialogOptions(
             Title: "Select Document",
-            Filter: "Supported Files|*.pdf;*.png;*.jpg;*.jpeg;*.docx|All Files|*.*",
-            Multiselect: true));
+            Filter: "Supported Files|*.pdf;*.png;*.jpg;*.jpeg;*.docx|All Files|*.*"));
         // Null means the dialog was cancelled.
         if (file == null) return;
         UploadedFileName = file;

@@ -124,9 +124,9 @@ public partial class BalancesViewModel : ObservableObject
             // The export fetches one page of up to 10000 rows with the same filters, whatever page
             // is on screen.
             var filter = new LeaveBalanceFilterDto(
-                Search: string.IsNullOrWhiteSpace(BalancesSearch) ? null : BalancesSearch.Trim(),
+                SearchTerm: string.IsNullOrWhiteSpace(BalancesSearch) ? null : BalancesSearch.Trim(),
                 DepartmentId: deptId,
-                PageNumber: 1,
+                Page: 1,
                 PageSize: 10000);
             var all = await _leaveService.GetBalancesAsync(filter);
             // A null result and an empty list both end with the warning.
@@ -168,9 +168,9 @@ public partial class BalancesViewModel : ObservableObject
 
             var deptId = SelectedDepartment?.Id is { } g && g != Guid.Empty ? (Guid?)g : null;
             var filter = new LeaveBalanceFilterDto(
-                Search: string.IsNullOrWhiteSpace(BalancesSearch) ? null : BalancesSearch.Trim(),
+                SearchTerm: string.IsNullOrWhiteSpace(BalancesSearch) ? null : BalancesSearch.Trim(),
                 DepartmentId: deptId,
-                PageNumber: BalancesCurrentPage,
+                Page: BalancesCurrentPage,
                 PageSize: PageSize);
             var result = await _leaveService.GetBalancesAsync(filter);
             // On a null result the previous rows and totals stay as they were.
