@@ -120,7 +120,21 @@ public class ApiFactory : WebApplicationFactory<Program>
                 names.Add(reader.GetString(0));
         }
         foreach (var name in names)
-            new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{name}\" WITH (FORCE)", connection).ExecuteNonQuery();
+        {
+            // A database still being connected to by the stopping host can refuse the first try.
+            for (var attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{name}\" WITH (FORCE)", connection).ExecuteNonQuery();
+                    break;
+                }
+                catch (PostgresException) when (attempt < 5)
+                {
+                    Thread.Sleep(500);
+                }
+            }
+        }
     }
 }
 
