@@ -122,7 +122,7 @@ public class PerformanceService : IPerformanceService
         }
         // The three high-performer values are sent on every call with a filter, even at their
         // defaults, so a non-null filter always yields a query string.
-        parameters.Add($"HighPerformerThreshold={filter.HighPerformerThreshold}");
+        parameters.Add(FormattableString.Invariant($"HighPerformerThreshold={filter.HighPerformerThreshold}"));
         parameters.Add($"HighPerformerPage={filter.HighPerformerPage}");
         parameters.Add($"HighPerformerPageSize={filter.HighPerformerPageSize}");
 

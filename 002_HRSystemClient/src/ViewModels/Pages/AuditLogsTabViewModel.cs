@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using HRSystem.Application.DTOs;
+using HRSystem.Client.Helpers;
 using HRSystem.Client.Services;
 
 namespace HRSystem.Client.ViewModels.Pages;
@@ -191,18 +192,19 @@ public partial class AuditLogsTabViewModel : ObservableObject
             var dateFilter = SelectedDate == "All" ? null : SelectedDate;
             var adminIdFilter = SelectedAdminUser?.Id == Guid.Empty ? null : SelectedAdminUser?.Id;
 
-            // The export reuses the on-screen filters but always asks for page 1 with a size of
-            // 10000. It ignores the current page and holds at most 10000 rows.
-            var result = await _auditLogService.GetAuditLogsAsync(
-                string.IsNullOrWhiteSpace(SearchText) ? null : SearchText,
-                moduleFilter,
-                dateFilter,
-                adminIdFilter,
-                1,
-                10000);
+            // The export reuses the on-screen filters but ignores the current page: it reads every
+            // page at the largest size the server allows.
+            var items = await PagedFetchHelper.FetchAllAsync(async (page, pageSize) =>
+                (await _auditLogService.GetAuditLogsAsync(
+                    string.IsNullOrWhiteSpace(SearchText) ? null : SearchText,
+                    moduleFilter,
+                    dateFilter,
+                    adminIdFilter,
+                    page,
+                    pageSize))!);
 
             // With nothing to export, a warning is shown and no save dialog is opened.
-            if (result?.Items == null || result.Items.Count == 0)
+            if (items.Count == 0)
             {
                 _notifications.ShowWarning("Export", "No audit logs to export.");
                 return;
@@ -210,7 +212,7 @@ public partial class AuditLogsTabViewModel : ObservableObject
 
             _csvExport.TrySaveCsv("Export Audit Logs", "audit-logs.csv",
                 new[] { "Date", "Time", "User", "Action", "Module", "IP Address", "Details" },
-                result.Items.Select(item => new[]
+                items.Select(item => new[]
                 {
                     item.Timestamp.ToString("yyyy-MM-dd"),
                     item.Timestamp.ToString("HH:mm:ss"),

@@ -215,6 +215,9 @@ public partial class DocumentsViewModel : ObservableObject, IRefreshable, IUploa
     public bool CanDeleteDocument =>
         PermissionHelper.HasPermission(_sessionManager.CurrentUser, "Documents", "Delete");
 
+    /// <summary>The server serves policies only on plans with the Policies module.</summary>
+    public bool CanViewPolicies => PlanHelper.IsModuleAllowed(_sessionManager.CurrentPlanFeatures, "Policies");
+
     /// <summary>
     /// Returns the key itself when there is no application, the key is missing, or the resource is
     /// not a string.

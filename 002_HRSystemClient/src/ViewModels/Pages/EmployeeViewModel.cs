@@ -27,10 +27,17 @@ namespace HRSystem.Client.ViewModels.Pages
         private readonly Step4ViewModel _step4;
 
         private readonly IEmployeeService _employeeService;
+        private readonly IDocumentService _documentService;
         private readonly INotificationService _notifications;
         private readonly ISessionManager _sessionManager;
 
         private bool _initialized;
+
+        /// <summary>
+        /// Set when this page opens the confirm dialog, so only the page that asked answers
+        /// EmployeeConfirmedMessage (earlier page instances stay registered).
+        /// </summary>
+        private bool _awaitingConfirmation;
 
         // ══ Page state ═══════════════════════════════════════════════════════════
 
@@ -77,6 +84,7 @@ namespace HRSystem.Client.ViewModels.Pages
             IEmployeeService employeeService,
             IDepartmentService departmentService,
             IPositionService positionService,
+            IDocumentService documentService,
             INotificationService notifications,
             ISessionManager sessionManager,
             ICsvExportService csvExport,
@@ -88,6 +96,7 @@ namespace HRSystem.Client.ViewModels.Pages
             _step3 = step3;
             _step4 = step4;
             _employeeService = employeeService;
+            _documentService = documentService;
             _notifications = notifications;
             _sessionManager = sessionManager;
             _orderedSteps = new BaseViewModel[] { step1, step2, step3, step4 };
@@ -110,8 +119,12 @@ namespace HRSystem.Client.ViewModels.Pages
             _navigator.PropertyChanged += OnNavigatorPropertyChanged;
 
             WeakReferenceMessenger.Default.Register<StartAddEmployeeMessage>(this, (_, _) => StartAddEmployee());
-            WeakReferenceMessenger.Default.Register<EmployeeConfirmedMessage>(this,
-                async (_, msg) => await OnEmployeeConfirmedAsync(msg.SendInvitationEmail));
+            WeakReferenceMessenger.Default.Register<EmployeeConfirmedMessage>(this, async (_, msg) =>
+            {
+                if (!_awaitingConfirmation) return;
+                _awaitingConfirmation = false;
+                await OnEmployeeConfirmedAsync(msg.SendInvitationEmail);
+            });
 
             // NextButtonText is built from resources, so it must be re-raised when the language
             // changes.
@@ -195,6 +208,7 @@ namespace HRSystem.Client.ViewModels.Pages
             // StartAddEmployeeMessage, not only the button.
             if (!CanAddEmployee) return;
             _step1.Reset(); _step2.Reset(); _step3.Reset();
+            _step4.IsConfirmed = false;
             // Clears the history first so Back cannot return into a previous wizard session.
             _navigator.ClearHistory();
             _navigator.NavigateTo(_orderedSteps[0]);
@@ -206,6 +220,7 @@ namespace HRSystem.Client.ViewModels.Pages
         private void CancelAddEmployee()
         {
             IsAddingEmployee = false;
+            _awaitingConfirmation = false;
             _step1.Reset();
             _navigator.ClearHistory();
         }
@@ -258,6 +273,7 @@ namespace HRSystem.Client.ViewModels.Pages
         private void DismissConflict()
         {
             IsConflictDialogOpen = false;
+            _awaitingConfirmation = true;
             WeakReferenceMessenger.Default.Send(
                 new ShowConfirmDialogMessage(_step1.FullName, _step1.WorkEmail));
         }
@@ -300,6 +316,7 @@ namespace HRSystem.Client.ViewModels.Pages
                 return;
             }
 
+            _awaitingConfirmation = true;
             WeakReferenceMessenger.Default.Send(new ShowConfirmDialogMessage(_step1.FullName, _step1.WorkEmail));
         }
 
@@ -359,6 +376,23 @@ namespace HRSystem.Client.ViewModels.Pages
                         }
                     }
 
+                    // The files picked in step 3 go to the new employee's documents; the reset below
+                    // clears them.
+                    bool documentsFailed = false;
+                    foreach (var document in _step3.UploadedDocuments.ToList())
+                    {
+                        try
+                        {
+                            documentsFailed |= await _documentService.UploadAsync(createResult.Id,
+                                System.IO.Path.GetFileNameWithoutExtension(document.FileName), null,
+                                DocumentCategory.Other, null, document.FilePath) is null;
+                        }
+                        catch (Exception)
+                        {
+                            documentsFailed = true;
+                        }
+                    }
+
                     // Captured before the reset below, which clears the step 1 fields.
                     string? createdName = _step1.FullName;
                     await System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
@@ -371,6 +405,8 @@ namespace HRSystem.Client.ViewModels.Pages
                         else
                             _notifications.ShowSuccess("Employee added",
                                 $"{createdName} has been added to the directory.", PageKey.Employee);
+                        if (documentsFailed)
+                            _notifications.ShowWarning("Employee", Res("Wiz_DocumentsUploadFailed"), PageKey.Employee);
                     });
 
                     // Resets to the first page before reloading, so the refreshed list starts from

@@ -31,6 +31,8 @@ public partial class RecruitmentViewModel : ObservableObject, IRefreshable
     private int _candTotalCount;
     private int _hiredPagedTotalCount;
     private Guid _editJobId;
+    /// <summary>The edit form has no description field; the update sends back the one loaded, since the server replaces it.</summary>
+    private string? _editJobDescription;
     private Guid _completeInterviewTargetId;
     private bool _suppressJobPositionReload;
     private bool _refreshingLocalized;
@@ -818,6 +820,7 @@ public partial class RecruitmentViewModel : ObservableObject, IRefreshable
         _editJobId = job.Id;
 
         var full = await _recruitmentService.GetJobOpeningByIdAsync(job.Id);
+        _editJobDescription = full?.Description;
         if (full is not null)
         {
             // The flag wraps only the department assignment. The awaited call below loads the
@@ -873,7 +876,7 @@ public partial class RecruitmentViewModel : ObservableObject, IRefreshable
     {
         var dept = _departmentOptions.FirstOrDefault(d => d.Name == EditJobDepartment);
         var request = new UpdateJobOpeningDto(
-            EditJobTitle, null, EditJobLocation, EditJobVacancies,
+            EditJobTitle, _editJobDescription, EditJobLocation, EditJobVacancies,
             EditJobIsOpen ? JobOpeningStatus.Open : JobOpeningStatus.Closed,
             dept?.Id, EditJobPosition?.Id, EditJobDepartment);
 

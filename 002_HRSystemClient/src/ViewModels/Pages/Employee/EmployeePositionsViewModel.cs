@@ -74,6 +74,9 @@ public partial class EmployeePositionsViewModel : ObservableObject
     partial void OnSelectedDepartmentFilterChanged(DepartmentSelectDto? value) => ResetPositionToFirstPage();
     partial void OnSelectedStatusFilterChanged(string value) => ResetPositionToFirstPage();
 
+    [RelayCommand]
+    private void ClearDepartmentFilter() => SelectedDepartmentFilter = null;
+
     // ── Pagination — fires for next/prev/goTo automatically ──────────────────
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(PositionPaginationInfo),
@@ -347,7 +350,8 @@ public partial class EmployeePositionsViewModel : ObservableObject
     [RelayCommand]
     private async Task TogglePositionActiveAsync(PositionRecord position)
     {
-        // Apart from the id and the active flag, the update is built from the current form fields.
+        // The update is built from the form fields, so the form is filled from the row first.
+        LoadForm(position);
         await SavePositionCoreAsync(position, position.IsActive);
     }
 

@@ -140,7 +140,7 @@ public partial class LeavesDialogsViewModel : ObservableObject
             start,
             end,
             MapLeaveTypeDisplayToCategory(EditLeaveType),
-            string.IsNullOrWhiteSpace(EditReason) ? null : EditReason,
+            EditReason.Trim(),
             IsHalfDay: false);
 
         await _leaveService.UpdateRequestAsync(dto);
@@ -380,7 +380,7 @@ public partial class LeavesDialogsViewModel : ObservableObject
                 StartDate:  DateOnly.FromDateTime(start),
                 EndDate:    DateOnly.FromDateTime(endVal),
                 Category:   MapNewLeaveCategoryKey(NewLeaveCategoryKey),
-                Reason:     string.IsNullOrWhiteSpace(NewLeaveNotes) ? null : NewLeaveNotes,
+                Reason:     NewLeaveNotes.Trim(),
                 IsHalfDay:  false);
 
             var result = await _leaveService.CreateRequestAsync(dto);

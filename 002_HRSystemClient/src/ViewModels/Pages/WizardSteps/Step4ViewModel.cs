@@ -64,6 +64,7 @@ public partial class Step4ViewModel : BaseViewModel
 // ---- Uploaded file item ----
 public partial class UploadedFileItem : ObservableObject
 {
+    public string FilePath { get; }
     public string FileName { get; }
     public string FileSizeText { get; }
     public DocFileType FileType { get; }
@@ -72,6 +73,7 @@ public partial class UploadedFileItem : ObservableObject
 
     public UploadedFileItem(string filePath, long bytes, Action<UploadedFileItem> remove)
     {
+        FilePath = filePath;
         FileName = Path.GetFileName(filePath);
         FileSizeText = FormatBytes(bytes);
         // The extension is lower-cased first, so ".PDF" also counts as a PDF; any unlisted
