@@ -21,15 +21,7 @@ public class AttendanceExceptionRepository : Repository<AttendanceException>, IA
 
     public async Task<PagedResult<AttendanceException>> GetPagedAsync(AttendanceExceptionFilterDto filter)
     {
-        var query = Detailed;
-        if (!string.IsNullOrWhiteSpace(filter.SearchTerm))
-        {
-            var pattern = SearchPattern.Contains(filter.SearchTerm.Trim());
-            query = query.Where(x => EF.Functions.ILike(x.Employee!.FirstName, pattern, SearchPattern.Escape)
-                || EF.Functions.ILike(x.Employee!.LastName, pattern, SearchPattern.Escape)
-                || EF.Functions.ILike(x.Employee!.FirstName + " " + x.Employee!.LastName, pattern, SearchPattern.Escape)
-                || EF.Functions.ILike(x.Employee!.EmployeeCode, pattern, SearchPattern.Escape));
-        }
+        var query = Detailed.WhereEmployeeMatches(x => x.Employee, filter.SearchTerm);
         if (filter.EmployeeId.HasValue)
             query = query.Where(x => x.EmployeeId == filter.EmployeeId.Value);
         if (filter.DepartmentId.HasValue)

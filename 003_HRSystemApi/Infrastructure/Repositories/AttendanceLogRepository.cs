@@ -24,15 +24,7 @@ public class AttendanceLogRepository : Repository<AttendanceLog>, IAttendanceLog
 
     public async Task<PagedResult<AttendanceLog>> GetPagedAsync(AttendanceLogFilterDto filter)
     {
-        var query = Detailed;
-        if (!string.IsNullOrWhiteSpace(filter.SearchTerm))
-        {
-            var pattern = SearchPattern.Contains(filter.SearchTerm.Trim());
-            query = query.Where(l => EF.Functions.ILike(l.Employee!.FirstName, pattern, SearchPattern.Escape)
-                || EF.Functions.ILike(l.Employee!.LastName, pattern, SearchPattern.Escape)
-                || EF.Functions.ILike(l.Employee!.FirstName + " " + l.Employee!.LastName, pattern, SearchPattern.Escape)
-                || EF.Functions.ILike(l.Employee!.EmployeeCode, pattern, SearchPattern.Escape));
-        }
+        var query = Detailed.WhereEmployeeMatches(l => l.Employee, filter.SearchTerm);
         if (filter.EmployeeId.HasValue)
             query = query.Where(l => l.EmployeeId == filter.EmployeeId.Value);
         if (filter.DepartmentId.HasValue)

@@ -30,14 +30,7 @@ public class PerformanceReviewRepository : Repository<PerformanceReview>, IPerfo
 
     public async Task<PagedResult<PerformanceReview>> GetPagedAsync(PerformanceReviewFilterDto filter)
     {
-        var query = Detailed;
-        if (!string.IsNullOrWhiteSpace(filter.SearchTerm))
-        {
-            var pattern = SearchPattern.Contains(filter.SearchTerm.Trim());
-            query = query.Where(r => EF.Functions.ILike(r.Employee!.FirstName, pattern, SearchPattern.Escape)
-                || EF.Functions.ILike(r.Employee!.LastName, pattern, SearchPattern.Escape)
-                || EF.Functions.ILike(r.Employee!.FirstName + " " + r.Employee!.LastName, pattern, SearchPattern.Escape));
-        }
+        var query = Detailed.WhereEmployeeMatches(r => r.Employee, filter.SearchTerm, includeCode: false);
         if (filter.CycleId.HasValue)
             query = query.Where(r => r.PerformanceReviewCycleId == filter.CycleId.Value);
         if (filter.DepartmentId.HasValue)

@@ -24,15 +24,7 @@ public class TimesheetRepository : Repository<Timesheet>, ITimesheetRepository
 
     public async Task<PagedResult<Timesheet>> GetPagedAsync(TimesheetFilterDto filter)
     {
-        var query = Detailed;
-        if (!string.IsNullOrWhiteSpace(filter.SearchTerm))
-        {
-            var pattern = SearchPattern.Contains(filter.SearchTerm.Trim());
-            query = query.Where(t => EF.Functions.ILike(t.Employee!.FirstName, pattern, SearchPattern.Escape)
-                || EF.Functions.ILike(t.Employee!.LastName, pattern, SearchPattern.Escape)
-                || EF.Functions.ILike(t.Employee!.FirstName + " " + t.Employee!.LastName, pattern, SearchPattern.Escape)
-                || EF.Functions.ILike(t.Employee!.EmployeeCode, pattern, SearchPattern.Escape));
-        }
+        var query = Detailed.WhereEmployeeMatches(t => t.Employee, filter.SearchTerm);
         if (filter.EmployeeId.HasValue)
             query = query.Where(t => t.EmployeeId == filter.EmployeeId.Value);
         if (filter.DepartmentId.HasValue)
