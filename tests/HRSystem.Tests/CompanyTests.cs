@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using HRSystem.Api.Controllers;
+using HRSystem.Application.Common;
 using HRSystem.Application.DTOs;
 using HRSystem.Tests.Support;
 
@@ -26,7 +27,8 @@ public class CompanyTests : IClassFixture<ApiFactory>
 
         var setup = await client.PostAsJsonAsync("api/company/setup", new CompanySetupDto("Acme Trading", "Acme Trading LLC", null,
             "Retail", null, "Cairo", null, "Egypt", null, null, "info@acme.test", null, "EGP", "Africa/Cairo", "dd/MM/yyyy", 1,
-            [], [new CreateDepartmentDto("Sales", "SAL", null, null, null, 0, null)], []));
+            [], [new CreateDepartmentDto("Sales", "SAL", null, null, null, 0, null)],
+            [new("Ann Lee", "Sales Rep", "Sales", true), new("Bo Kim", "Sales Rep", "Sales", false), new("Cy Dahl", "Clerk", "", false)]));
         Assert.Equal("Acme Trading", (await setup.Content.ReadFromJsonAsync<CompanyProfileDto>())!.Name);
         (await client.PostAsync("api/company/setup/complete", null)).EnsureSuccessStatusCode();
 
@@ -36,6 +38,8 @@ public class CompanyTests : IClassFixture<ApiFactory>
         Assert.Equal("Africa/Cairo", (await client.GetFromJsonAsync<CompanyProfileDto>("api/settings/general"))!.TimeZone);
         Assert.Contains((await client.GetFromJsonAsync<List<DepartmentDto>>("api/departments"))!, d => d.Name == "Sales");
         Assert.Equal(7, (await client.GetFromJsonAsync<List<BusinessHoursDto>>("api/company/business-hours"))!.Count);
+        var employees = (await client.GetFromJsonAsync<PagedResult<EmployeeListDto>>("api/employees?Page=1&PageSize=20"))!.Items;
+        Assert.Equal(["EMP-0001", "EMP-0002", "EMP-0003"], employees.Select(e => e.EmployeeCode).Order());
     }
 
     [Fact]
@@ -54,6 +58,8 @@ public class CompanyTests : IClassFixture<ApiFactory>
         security.EnsureSuccessStatusCode();
         Assert.Equal(3, (await client.GetFromJsonAsync<SecuritySettingsDto>("api/settings/security"))!.MaxLoginAttempts);
 
+        Assert.Equal(["Attendance Alert", "Leave Approved", "Leave Submitted", "Payroll Processed"],
+            (await client.GetFromJsonAsync<NotificationSettingsDto>("api/settings/notifications"))!.EventTriggers.Select(t => t.EventName).Order());
         var notifications = await client.PutAsJsonAsync("api/settings/notifications", new UpdateNotificationSettingsDto(true, false, null, null,
             true, "Weekly", "22:00", "07:00", [new NotificationEventTriggerDto(null, "EmployeeCreated", null, true, false, true)]));
         notifications.EnsureSuccessStatusCode();

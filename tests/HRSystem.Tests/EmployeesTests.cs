@@ -39,12 +39,16 @@ public class EmployeesTests : IClassFixture<ApiFactory>
         Assert.Equal(HttpStatusCode.OK, created.StatusCode);
         var manager = (await created.Content.ReadFromJsonAsync<PositionDto>())!;
         Assert.False(string.IsNullOrWhiteSpace(manager.Code));
-        await CreatePositionAsync(client, "Support Agent", support.Id);
+        var agent = await CreatePositionAsync(client, "Support Agent", support.Id);
 
         var inSales = await client.GetFromJsonAsync<List<PositionDto>>($"api/positions/by-department/{sales.Id}");
         Assert.Equal(manager.Id, Assert.Single(inSales!).Id);
         Assert.Equal(2, (await client.GetFromJsonAsync<List<PositionSelectDto>>("api/positions/select"))!.Count);
         Assert.False(string.IsNullOrWhiteSpace(await client.GetFromJsonAsync<string>("api/positions/next-code")));
+
+        // A department's positions outlive it, without a department.
+        (await client.DeleteAsync($"api/departments/{support.Id}")).EnsureSuccessStatusCode();
+        Assert.Null((await client.GetFromJsonAsync<PositionDto>($"api/positions/{agent.Id}"))!.DepartmentId);
     }
 
     [Fact]

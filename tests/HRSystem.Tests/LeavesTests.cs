@@ -282,6 +282,18 @@ public class LeavesTests : IClassFixture<ApiFactory>
         Assert.Equal(HttpStatusCode.NotFound, (await admin.GetAsync($"api/leave-policies/{sick.Id}")).StatusCode);
     }
 
+    [Fact]
+    public async Task Default_policies_are_seeded_once()
+    {
+        var (_, admin) = await TenantAsync("Seed");
+        Assert.True(await Ok<bool>(await admin.PostAsync("api/leave-policies/seed-defaults", null)));
+        Assert.True(await Ok<bool>(await admin.PostAsync("api/leave-policies/seed-defaults", null)));
+
+        var policies = (await admin.GetFromJsonAsync<List<LeavePolicyDto>>("api/leave-policies"))!;
+        Assert.Equal([(LeaveCategory.Annual, 25m), (LeaveCategory.Sick, 10m), (LeaveCategory.Casual, 5m), (LeaveCategory.Personal, 5m),
+            (LeaveCategory.Maternity, 90m), (LeaveCategory.Unpaid, 30m)], policies.Select(p => (p.Category, p.AnnualEntitlement)));
+    }
+
     /// <summary>The Thursday <paramref name="week"/> weeks after the first Thursday of March this year.</summary>
     private static DateOnly Thursday(int week)
     {

@@ -38,9 +38,14 @@ public class RecruitmentTests : IClassFixture<ApiFactory>
         Assert.Equal(2, candidates.TotalCount);
         Assert.Equal(2, (await Ok<RecruitmentCandidateStatsDto>(admin.GetAsync("api/recruitment/candidates/stats"))).NewToday);
 
-        await MoveAsync(admin, grace.Id, "Screening");
+        // Moved with "notify candidate", Grace gets one mail naming the job, the stage and the notes; moved without, none.
+        var before = _api.Mail.Messages.Count;
+        await Ok<RecruitmentCandidateDetailDto>(admin.PostAsJsonAsync($"api/recruitment/applications/{grace.Id}/stage",
+            new TransitionRecruitmentStageDto { Stage = "Screening", Notes = "Call on Monday", SendEmailNotification = true }));
         var technical = await MoveAsync(admin, grace.Id, "Technical", "Strong CV", interviewer);
         Assert.Equal("Technical Interview", technical.CurrentStageLabel);
+        var mail = Assert.Single(_api.Mail.Messages.Skip(before));
+        Assert.All(new[] { "grace@mail.test", "Backend Developer", "Screening", "Call on Monday" }, text => Assert.Contains(text, mail));
         Assert.Contains("Strong CV (Interviewers: Ivan Tester)", technical.RecruiterNotes);
 
         var interviewId = await Ok<Guid>(admin.PostAsJsonAsync("api/recruitment/interviews", new CreateRecruitmentInterviewDto(

@@ -33,6 +33,13 @@ public class RolesTests : IClassFixture<ApiFactory>
         var assigned = await client.PostAsJsonAsync($"api/roles/{role.Id}/permissions", new AssignPermissionsDto(chosen));
         Assert.Equal(["Departments.View", "Employees.View"], (await assigned.Content.ReadFromJsonAsync<RoleDto>())!.Permissions.Order());
         Assert.Equal(2, (await client.GetFromJsonAsync<List<string>>($"api/permissions/role/{role.Id}"))!.Count);
+        // A tenant made afterwards assigns the ids its own catalog lists.
+        var (second, _) = await TenantAsync("Roles2");
+        var secondRole = await CreateRoleAsync(second, "Team Lead");
+        var secondIds = (await second.GetFromJsonAsync<List<PermissionGroupDto>>("api/permissions"))!.SelectMany(g => g.Permissions)
+            .Where(p => p.PermissionKey == "Employees.View").Select(p => p.Id).ToList();
+        (await second.PostAsJsonAsync($"api/roles/{secondRole.Id}/permissions", new AssignPermissionsDto(secondIds))).EnsureSuccessStatusCode();
+        Assert.Equal(["Employees.View"], await second.GetFromJsonAsync<List<string>>($"api/permissions/role/{secondRole.Id}"));
 
         var lead = await CreateEmployeeAsync(client, "Lena", "Lead");
         var access = await client.PutAsJsonAsync($"api/users/employee/{lead.Id}/roles", new AssignEmployeeRolesDto([role.Id]));

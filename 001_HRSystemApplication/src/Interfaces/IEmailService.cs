@@ -32,4 +32,14 @@ public interface IEmailService
         string code,
         string userName,
         int expiryMinutes = 10);
+
+    /// <summary>
+    /// Tell a candidate that their application moved to a new recruitment stage
+    /// </summary>
+    Task<bool> SendRecruitmentStageUpdateAsync(
+        string candidateEmail,
+        string candidateName,
+        string jobTitle,
+        string stage,
+        string? notes);
 }

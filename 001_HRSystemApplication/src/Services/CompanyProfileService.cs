@@ -379,6 +379,11 @@ public class CompanyProfileService : ICompanyProfileService
                             }
                         }
 
+                        // Codes are numbered on from the next free one, since nothing is saved
+                        // until the loop ends.
+                        var nextCode = await _employeeRepository.GetNextEmployeeCodeAsync();
+                        var codeNumber = int.Parse(nextCode["EMP-".Length..]);
+
                         foreach (var (empDto, email) in employeesToCreate)
                         {
                             // Parse the full name into first and last name
@@ -435,6 +440,7 @@ public class CompanyProfileService : ICompanyProfileService
                             // local date.
                             var employee = new Employee
                             {
+                                EmployeeCode = $"EMP-{codeNumber++:D4}",
                                 FirstName = firstName,
                                 LastName = lastName,
                                 Email = email,

@@ -6,6 +6,7 @@ using HRSystem.Application.Common;
 using HRSystem.Application.DTOs.LeavePolicy;
 using HRSystem.Application.Interfaces;
 using HRSystem.Domain.Entities;
+using HRSystem.Domain.Enums;
 using Microsoft.Extensions.Logging;
 
 namespace HRSystem.Application.Services;
@@ -293,6 +294,24 @@ public class LeavePolicyService : ILeavePolicyService
                 return Result<bool>.Success(true);
             }
 
+            // One policy per category, with the days LeaveService falls back to without one.
+            var defaults = new List<LeavePolicy>
+            {
+                new() { Name = "Annual Leave", Category = LeaveCategory.Annual, EntitlementType = EntitlementType.Fixed, AnnualEntitlement = 25, SortOrder = 1, IsActive = true },
+                new() { Name = "Sick Leave", Category = LeaveCategory.Sick, EntitlementType = EntitlementType.Fixed, AnnualEntitlement = 10, SortOrder = 2, IsActive = true },
+                new() { Name = "Casual Leave", Category = LeaveCategory.Casual, EntitlementType = EntitlementType.Fixed, AnnualEntitlement = 5, SortOrder = 3, IsActive = true },
+                new() { Name = "Personal Leave", Category = LeaveCategory.Personal, EntitlementType = EntitlementType.Fixed, AnnualEntitlement = 5, SortOrder = 4, IsActive = true },
+                new() { Name = "Maternity Leave", Category = LeaveCategory.Maternity, EntitlementType = EntitlementType.Fixed, AnnualEntitlement = 90, SortOrder = 5, IsActive = true },
+                new() { Name = "Unpaid Leave", Category = LeaveCategory.Unpaid, EntitlementType = EntitlementType.Fixed, AnnualEntitlement = 30, SortOrder = 6, IsActive = true }
+            };
+
+            foreach (var policy in defaults)
+            {
+                await _leavePolicyRepository.AddAsync(policy);
+            }
+
+            _logger.LogInformation("Seeded {Count} default leave policies", defaults.Count);
+            await _unitOfWork.SaveChangesAsync();
             return Result<bool>.Success(true);
         }
         catch (Exception ex)

@@ -111,21 +111,26 @@ public class NotificationSettingsService : INotificationSettingsService
 
     private async Task<NotificationSettings> CreateDefaultAsync()
     {
-        // The default set has four triggers, each with its own Email/Sms/InApp flags.
         var settings = new NotificationSettings
         {
-            EventTriggers = new List<NotificationEventTrigger>
-            {
-                new() { EventName = "Leave Submitted", Description = "PTO request initiated", Email = true, Sms = false, InApp = true },
-                new() { EventName = "Leave Approved", Description = "Request confirmed by manager", Email = true, Sms = true, InApp = true },
-                new() { EventName = "Payroll Processed", Description = "Monthly disbursement complete", Email = true, Sms = true, InApp = true },
-                new() { EventName = "Attendance Alert", Description = "Late check-in recorded", Email = false, Sms = true, InApp = true },
-            }
+            EventTriggers = DefaultEventTriggers()
         };
 
         await _repository.AddAsync(settings);
         return settings;
     }
+
+    /// <summary>
+    /// The default set has four triggers, each with its own Email/Sms/InApp flags. A new tenant's
+    /// settings row starts with them too.
+    /// </summary>
+    public static List<NotificationEventTrigger> DefaultEventTriggers() => new()
+    {
+        new() { EventName = "Leave Submitted", Description = "PTO request initiated", Email = true, Sms = false, InApp = true },
+        new() { EventName = "Leave Approved", Description = "Request confirmed by manager", Email = true, Sms = true, InApp = true },
+        new() { EventName = "Payroll Processed", Description = "Monthly disbursement complete", Email = true, Sms = true, InApp = true },
+        new() { EventName = "Attendance Alert", Description = "Late check-in recorded", Email = false, Sms = true, InApp = true },
+    };
 
     /// <summary>
     /// Expects EventTriggers to be non-null, and copies every trigger into the DTO.

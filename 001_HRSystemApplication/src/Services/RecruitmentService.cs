@@ -31,6 +31,7 @@ public class RecruitmentService : IRecruitmentService
     private readonly IPositionRepository _positionRepository;
     private readonly IEmployeeRepository _employeeRepository;
     private readonly IEmployeeService _employeeService;
+    private readonly IEmailService _emailService;
     private readonly ILogger<RecruitmentService> _logger;
 
     public RecruitmentService(
@@ -41,6 +42,7 @@ public class RecruitmentService : IRecruitmentService
         IPositionRepository positionRepository,
         IEmployeeRepository employeeRepository,
         IEmployeeService employeeService,
+        IEmailService emailService,
         ILogger<RecruitmentService> logger)
     {
         _jobRepository = jobRepository;
@@ -50,6 +52,7 @@ public class RecruitmentService : IRecruitmentService
         _positionRepository = positionRepository;
         _employeeRepository = employeeRepository;
         _employeeService = employeeService;
+        _emailService = emailService;
         _logger = logger;
     }
 
@@ -249,13 +252,13 @@ public class RecruitmentService : IRecruitmentService
     /// <summary>
     /// Stages move forward only; Hired needs the Offer stage first and is final, and an offer or hire
     /// waits until no interview is still scheduled. Notes and interviewers are added to the
-    /// recruiter notes.
+    /// recruiter notes; the candidate is mailed the new stage when the request asks for it.
     /// </summary>
     public async Task<Result<RecruitmentCandidateDetailDto>> TransitionApplicationStageAsync(Guid id, TransitionRecruitmentStageDto dto)
     {
         if (RecruitmentLabels.ParseStage(dto.Stage) is not { } target)
             return Result<RecruitmentCandidateDetailDto>.Failure($"Unknown stage '{dto.Stage}'.");
-        var application = await _applicationRepository.GetByIdAsync(id);
+        var application = await _applicationRepository.GetByIdWithJobAsync(id);
         if (application is null)
             return Result<RecruitmentCandidateDetailDto>.Failure("Candidate not found.");
 
@@ -291,6 +294,10 @@ public class RecruitmentService : IRecruitmentService
 
         await _applicationRepository.UpdateAsync(application);
         _logger.LogInformation("Application {ApplicationId} moved from {From} to {To}", id, current, target);
+        // A failed send is logged by the mail service and does not undo the move.
+        if (dto.SendEmailNotification)
+            await _emailService.SendRecruitmentStageUpdateAsync(application.Email, application.FullName,
+                application.JobOpening?.Title ?? "", RecruitmentLabels.Stage(target), Blank(dto.Notes));
         return await GetCandidateByIdAsync(id);
     }
 

@@ -119,6 +119,10 @@ public class TenantDbContext : DbContext
         modelBuilder.Entity<Permission>().HasIndex(p => p.PermissionKey).IsUnique();
         modelBuilder.Entity<NotificationUserState>().HasIndex(s => new { s.NotificationId, s.UserId }).IsUnique();
         modelBuilder.Entity<NotificationSettings>().Navigation(s => s.EventTriggers).AutoInclude();
+        // Positions, events, job openings and review cycles let go of a deleted department, as its
+        // employees do.
+        foreach (var foreignKey in modelBuilder.Model.FindEntityType(typeof(Department))!.GetReferencingForeignKeys().ToList())
+            foreignKey.DeleteBehavior = DeleteBehavior.SetNull;
 
         ModelConventions.Apply(modelBuilder);
     }

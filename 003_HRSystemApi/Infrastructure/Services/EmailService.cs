@@ -39,6 +39,12 @@ public class EmailService : IEmailService
             $"Hello {userName},\n\nYour verification code is {code}. It expires in {expiryMinutes} minutes.\n\n" +
             "If you did not ask for this, ignore this e-mail.");
 
+    public Task<bool> SendRecruitmentStageUpdateAsync(string candidateEmail, string candidateName, string jobTitle, string stage,
+        string? notes) =>
+        SendAsync(candidateEmail, $"Your application for {jobTitle}",
+            $"Hello {candidateName},\n\nYour application for {jobTitle} has moved to the {stage} stage.\n" +
+            (string.IsNullOrEmpty(notes) ? "" : $"\n{notes}\n"));
+
     private async Task<bool> SendAsync(string to, string subject, string body)
     {
         if (string.IsNullOrWhiteSpace(_settings.SmtpHost))

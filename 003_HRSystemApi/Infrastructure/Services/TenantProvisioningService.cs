@@ -1,6 +1,9 @@
+using System.Security.Cryptography;
+using System.Text;
 using HRSystem.Application.Common;
 using HRSystem.Application.DTOs;
 using HRSystem.Application.Interfaces;
+using HRSystem.Application.Services;
 using HRSystem.Domain.Entities;
 using HRSystem.Domain.Enums;
 using HRSystem.Infrastructure.Persistence;
@@ -160,7 +163,13 @@ public class TenantProvisioningService : ITenantProvisioningService
             var key = $"{module}.{action}";
             if (permissions.Any(p => p.PermissionKey == key))
                 continue;
-            var permission = new Permission { PermissionKey = key, Module = module, Action = action, Description = $"{action} {module}" };
+            // The same key gets the same id in every tenant, so the permission list that
+            // PermissionService caches for all callers holds ids each tenant knows.
+            var permission = new Permission
+            {
+                Id = new Guid(MD5.HashData(Encoding.UTF8.GetBytes(key))),
+                PermissionKey = key, Module = module, Action = action, Description = $"{action} {module}"
+            };
             context.Add(permission);
             permissions.Add(permission);
         }
@@ -172,7 +181,11 @@ public class TenantProvisioningService : ITenantProvisioningService
         if (!await context.Set<SecuritySettings>().AnyAsync())
             context.Add(new SecuritySettings());
         if (!await context.Set<NotificationSettings>().AnyAsync())
-            context.Add(new NotificationSettings { EmailEnabled = true, InAppEnabled = true, ReminderFrequency = "Daily" });
+            context.Add(new NotificationSettings
+            {
+                EmailEnabled = true, InAppEnabled = true, ReminderFrequency = "Daily",
+                EventTriggers = NotificationSettingsService.DefaultEventTriggers()
+            });
 
         if (!string.IsNullOrWhiteSpace(adminEmail) && !string.IsNullOrWhiteSpace(adminPassword))
         {
