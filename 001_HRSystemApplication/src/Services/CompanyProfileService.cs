@@ -379,8 +379,8 @@ public class CompanyProfileService : ICompanyProfileService
                             }
                         }
 
-                        // Codes are numbered on from the next free one, since nothing is saved
-                        // until the loop ends.
+                        // Codes are numbered on from the next free one, so they stay distinct
+                        // whether or not a repository saves each employee before the loop ends.
                         var nextCode = await _employeeRepository.GetNextEmployeeCodeAsync();
                         var codeNumber = int.Parse(nextCode["EMP-".Length..]);
 
