@@ -146,6 +146,9 @@ namespace HRSystem.Application.Services
             if (assignment == null || assignment.IsDeleted)
                 return Result<AssetAssignment>.Failure("Assignment not found");
 
+            if (assignment.ReturnedDate != null)
+                return Result<AssetAssignment>.Failure("Asset already returned");
+
             await using var transaction = await _unitOfWork.BeginTransactionAsync();
             assignment.ReturnedDate = DateOnly.FromDateTime(DateTime.UtcNow);
             await _assignmentRepo.UpdateAsync(assignment);
