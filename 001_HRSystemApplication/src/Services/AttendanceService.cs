@@ -351,6 +351,8 @@ public class AttendanceService : IAttendanceService
                 return Result<AttendanceLogDto>.Failure($"Attendance log with ID '{dto.Id}' not found");
             }
 
+            var previousEmployeeId = log.EmployeeId;
+            var previousDate = log.Date;
             log.EmployeeId = dto.EmployeeId;
             log.Date = dto.Date;
             log.CheckInTime = dto.CheckInTime;
@@ -358,9 +360,15 @@ public class AttendanceService : IAttendanceService
             log.Status = dto.Status;
             log.Notes = dto.Notes;
 
-            await CalculateLateAndOvertimeForDateAsync(log.EmployeeId, log.Date);
+            await CalculateLateAndOvertimeForDateAsync(log.EmployeeId, log.Date, log);
 
             await _attendanceLogRepository.UpdateAsync(log);
+            // The old day is scored again only once the moved row is saved, so it is no longer
+            // among that day's rows.
+            if (previousEmployeeId != log.EmployeeId || previousDate != log.Date)
+            {
+                await CalculateLateAndOvertimeForDateAsync(previousEmployeeId, previousDate);
+            }
 
             var employee = await _employeeRepository.GetWithDetailsAsync(log.EmployeeId);
             // Exceptions are checked against every row on the row's new date.
