@@ -108,7 +108,7 @@ public class AuthService : IAuthService
         if (user == null)
         {
             _logger.LogWarning("Login failed: User not found - {PhoneNumber}", phoneNumber);
-            return Result<AuthResponseDto>.Failure("Invalid phone number or password");
+            return Result<AuthResponseDto>.Failure("Invalid email or password");
         }
 
         return await AuthenticateUserAsync(user, password, ipAddress, userAgent);
@@ -132,7 +132,7 @@ public class AuthService : IAuthService
         if (user == null)
         {
             _logger.LogWarning("Login failed: User not found - {EmployeeCode}", employeeCode);
-            return Result<AuthResponseDto>.Failure("Invalid employee code or password");
+            return Result<AuthResponseDto>.Failure("Invalid email or password");
         }
 
         return await AuthenticateUserAsync(user, password, ipAddress, userAgent);
@@ -171,6 +171,7 @@ public class AuthService : IAuthService
             // LockoutDurationMinutes from the settings.
             user.RecordFailedLoginAttempt(securitySettings.MaxLoginAttempts, securitySettings.LockoutDurationMinutes);
             await _userRepository.UpdateAsync(user);
+            await _unitOfWork.SaveChangesAsync();
             
             _logger.LogWarning("Login failed: Invalid password - {UserId}", user.Id);
             return Result<AuthResponseDto>.Failure("Invalid email or password");
