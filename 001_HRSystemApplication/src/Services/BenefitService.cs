@@ -151,6 +151,11 @@ namespace HRSystem.Application.Services
             // inactive plan.
             if (!plan.IsActive) return Result<EmployeeBenefitEnrollment>.Failure("Plan is not active");
 
+            var openEnrollments = await _enrollmentRepository.FindAsync(e =>
+                e.EmployeeId == employeeId && e.BenefitPlanId == planId && !e.IsDeleted && e.EndDate == null);
+            if (openEnrollments.Any())
+                return Result<EmployeeBenefitEnrollment>.Failure("Employee is already enrolled in this plan");
+
             var enrollment = new EmployeeBenefitEnrollment
             {
                 EmployeeId = employeeId,
