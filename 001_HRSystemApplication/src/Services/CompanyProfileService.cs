@@ -334,12 +334,20 @@ public class CompanyProfileService : ICompanyProfileService
             {
                 // Filter employees and prepare data for creation
                 var employeesToCreate = new List<(SetupEmployeeDto Dto, string Email)>();
+                var usedEmails = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 foreach (var empDto in dto.Employees)
                 {
-                    // The address comes only from the full name and the company name. An employee
+                    // The address comes from the full name and the company name, with a number
+                    // added when it repeats an earlier address in this request. An employee
                     // whose generated address is already stored is skipped silently, and the
                     // method does not fail.
-                    var email = GenerateSetupEmail(empDto.FullName, companyProfile.Name);
+                    var baseEmail = GenerateSetupEmail(empDto.FullName, companyProfile.Name);
+                    var email = baseEmail;
+                    var suffix = 2;
+                    while (!usedEmails.Add(email))
+                    {
+                        email = baseEmail.Replace("@", $"{suffix++}@");
+                    }
                     var existingEmployee = await _employeeRepository.EmailExistsAsync(email);
                     if (!existingEmployee)
                     {
@@ -756,8 +764,8 @@ public class CompanyProfileService : ICompanyProfileService
         // Ensure we have something meaningful
         if (string.IsNullOrWhiteSpace(cleanName))
         {
-            // A name with no usable characters falls back to "employee". Such names then share one
-            // address for a given company.
+            // A name with no usable characters falls back to "employee". Setup numbers such
+            // names apart when one request holds several.
             cleanName = "employee";
         }
 
