@@ -752,7 +752,7 @@ public class EmployeeService : IEmployeeService
             employee.JoinAnnouncement = dto.JoinAnnouncement;
             employee.Headquarters = dto.Headquarters;
             employee.WorkingHours = dto.WorkingHours;
-            employee.DepartmentId = dto.DepartmentId;
+            employee.DepartmentId = dto.DepartmentId == Guid.Empty ? null : dto.DepartmentId;
             employee.PositionId = dto.PositionId;
             employee.JobLevel = dto.JobLevel;
             employee.ManagerId = dto.ManagerId;
