@@ -197,13 +197,12 @@ public class PasswordResetService : IPasswordResetService
             var latest = await _resetCodeRepository.GetLatestByUserIdAsync(user.Id);
             if (latest?.LastSentAt != null)
             {
-                // The cast truncates, so sent 10.7 seconds ago gives 10, and the wait shown is 45
-                // - 10 = 35 seconds.
+                // The cast truncates, so sent 10.7 seconds ago gives 10, and the wait is 45 - 10 =
+                // 35 seconds. Within it the same success reply is given and no code is sent.
                 var secondsSinceSend = (int)(DateTime.UtcNow - latest.LastSentAt.Value).TotalSeconds;
                 var wait = ResendCooldownSeconds - secondsSinceSend;
                 if (wait > 0)
-                    return Result<ForgotPasswordResponseDto>.Failure(
-                        $"Please wait {wait} seconds before requesting a new code.");
+                    return Result<ForgotPasswordResponseDto>.Success(generic);
             }
 
             var recentCount = await _resetCodeRepository.CountRecentByUserIdAsync(
