@@ -588,7 +588,10 @@ namespace HRSystem.Application.Services
                             run.Status = PayrollRunStatus.Finalized;
                             foreach (var e in entries)
                             {
-                                e.Status = PayrollEntryStatus.Calculated;
+                                if (e.Status != PayrollEntryStatus.Paid)
+                                {
+                                    e.Status = PayrollEntryStatus.Calculated;
+                                }
                             }
 
                             transitioned = true;
@@ -921,9 +924,13 @@ namespace HRSystem.Application.Services
                     return Result<PayrollAdjustmentDto>.Failure("Payroll run not found.");
                 }
 
-                // When no run is given the adjustment will be detached, so the run it currently
-                // belongs to is checked instead.
-                var guard = await EnsureRunAdjustmentsAllowedAsync(dto.PayrollRunId ?? entity.PayrollRunId);
+                // The run the adjustment currently belongs to is checked, and so is the run it is
+                // moved to when that differs.
+                var guard = await EnsureRunAdjustmentsAllowedAsync(entity.PayrollRunId);
+                if (guard.IsSuccess && dto.PayrollRunId.HasValue && dto.PayrollRunId != entity.PayrollRunId)
+                {
+                    guard = await EnsureRunAdjustmentsAllowedAsync(dto.PayrollRunId);
+                }
                 if (!guard.IsSuccess)
                 {
                     return Result<PayrollAdjustmentDto>.Failure(guard.Error);
