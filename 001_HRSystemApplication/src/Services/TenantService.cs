@@ -625,7 +625,7 @@ public class TenantService : ITenantService
 
         // These three options are set on both authentication branches.
         builder["Encrypt"] = "True";
-        builder["TrustServerCertificate"] = "True";
+        builder["TrustServerCertificate"] = normalizedServer.StartsWith("tcp:", StringComparison.OrdinalIgnoreCase) ? "False" : "True";
         builder["MultipleActiveResultSets"] = "True";
 
         return builder.ConnectionString;
