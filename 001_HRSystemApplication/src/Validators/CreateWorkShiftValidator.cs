@@ -14,9 +14,9 @@ public class CreateWorkShiftValidator : AbstractValidator<CreateWorkShiftDto>
         RuleFor(x => x.Description)
             .MaximumLength(500);
 
-        // NotEmpty also rejects the type's default value, not just null.
+        // NotNull rejects only null, so a midnight start is accepted.
         RuleFor(x => x.StartTime)
-            .NotEmpty();
+            .NotNull();
 
         // Strictly later than the start, so a zero-length shift fails.
         RuleFor(x => x.EndTime)
