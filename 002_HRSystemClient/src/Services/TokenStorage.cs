@@ -17,9 +17,9 @@ public class TokenStorage : ITokenStorage
 
     public TokenStorage(AppConfiguration configuration)
     {
-        // Standalone installations keep their tokens encrypted with DPAPI in
-        // tokens.dat; all other clients keep them as plaintext JSON in tokens.json.
-        _useProtectedStorage = configuration.IsStandalone;
+        // All installations keep their tokens encrypted with DPAPI in
+        // tokens.dat; an older plaintext tokens.json is migrated on load.
+        _useProtectedStorage = true;
         _tokenFilePath = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
             "HRSystem",
@@ -83,8 +83,7 @@ public class TokenStorage : ITokenStorage
         {
             if (!File.Exists(_tokenFilePath))
             {
-                // A missing file triggers the migration attempt. For non-standalone clients this
-                // returns at once.
+                // A missing file triggers the migration attempt from the legacy plaintext file.
                 TryMigrateLegacyPlaintextTokens();
                 return;
             }
@@ -112,8 +111,7 @@ public class TokenStorage : ITokenStorage
     /// </summary>
     private void TryMigrateLegacyPlaintextTokens()
     {
-        // Non-standalone clients already use tokens.json as their primary file, so there is
-        // nothing to move.
+        // When tokens.json is the primary file, there is nothing to move.
         if (!_useProtectedStorage)
         {
             return;
@@ -160,7 +158,7 @@ public class TokenStorage : ITokenStorage
                 Directory.CreateDirectory(folder);
             }
 
-            // Standalone clients encrypt the same indented JSON.
+            // Protected storage encrypts the same indented JSON.
             var json = JsonSerializer.Serialize(_tokenData, new JsonSerializerOptions
             {
                 WriteIndented = true
