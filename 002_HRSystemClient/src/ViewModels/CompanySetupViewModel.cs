@@ -705,6 +705,7 @@ public partial class CompanySetupViewModel : ObservableObject
         // its awaits, so a slow response for a department opened earlier cannot overwrite the form
         // now shown. ClearDepartmentForm also bumps it.
         var session = ++_departmentEditSession;
+        IsLoadingDepartmentDetails = false;
         EditingDepartment = dept;
         DepartmentName = dept.Name;
         DepartmentDescription = dept.Description;
@@ -1227,6 +1228,7 @@ public partial class CompanySetupViewModel : ObservableObject
     {
         // Bumping the session makes any detail load still in flight discard its result.
         _departmentEditSession++;
+        IsLoadingDepartmentDetails = false;
         _isDepartmentValidationTriggered = false;
         DepartmentName = string.Empty;
         DepartmentDescription = string.Empty;
