@@ -17,6 +17,8 @@ public partial class LoginViewModel : ObservableObject
     [ObservableProperty]
     private bool _isTenantValid;
 
+    private int _tenantValidationVersion;
+
     public LoginViewModel(ISessionManager sessionManager)
     {
         _sessionManager = sessionManager;
@@ -56,6 +58,7 @@ public partial class LoginViewModel : ObservableObject
         }
         else
         {
+            _tenantValidationVersion++;
             TenantStatus = string.Empty;
             IsTenantValid = false;
         }
@@ -64,6 +67,7 @@ public partial class LoginViewModel : ObservableObject
     [RelayCommand]
     private async Task ValidateTenantAsync()
     {
+        var version = ++_tenantValidationVersion;
         if (string.IsNullOrWhiteSpace(TenantDomain))
         {
             TenantStatus = string.Empty;
@@ -73,10 +77,15 @@ public partial class LoginViewModel : ObservableObject
 
         // This placeholder shows until the session manager call completes.
         TenantStatus = "Validating...";
+        IsTenantValid = false;
 
         try
         {
             var result = await _sessionManager.ValidateTenantAsync(TenantDomain, false);
+            if (version != _tenantValidationVersion)
+            {
+                return;
+            }
             if (result.IsValid)
             {
                 TenantStatus = $"✓ {result.TenantName}";
@@ -92,6 +101,10 @@ public partial class LoginViewModel : ObservableObject
         }
         catch (Exception ex)
         {
+            if (version != _tenantValidationVersion)
+            {
+                return;
+            }
             TenantStatus = "✗ Connection error";
             IsTenantValid = false;
             ErrorMessage = ex.Message;
