@@ -491,7 +491,7 @@ public partial class AttendanceDialogsViewModel : ObservableObject
         var local = employees?.FirstOrDefault(e =>
             string.Equals(e.EmployeeCode, q, StringComparison.OrdinalIgnoreCase)
             || string.Equals(e.FullName, q, StringComparison.OrdinalIgnoreCase)
-            || MatchesEmployeeSearch(e.FullName, e.EmployeeCode, e.Id, q));
+            || string.Equals(e.Id.ToString(), q, StringComparison.OrdinalIgnoreCase));
         if (local != null)
             return local.Id;
 
@@ -501,7 +501,7 @@ public partial class AttendanceDialogsViewModel : ObservableObject
             return apiResults?.FirstOrDefault(e =>
                 string.Equals(e.EmployeeCode, q, StringComparison.OrdinalIgnoreCase)
                 || string.Equals(e.FullName, q, StringComparison.OrdinalIgnoreCase)
-                || MatchesEmployeeSearch(e.FullName, e.EmployeeCode, e.Id, q))?.Id;
+                || string.Equals(e.Id.ToString(), q, StringComparison.OrdinalIgnoreCase))?.Id;
         }
         catch { return null; }
     }
