@@ -153,6 +153,7 @@ public partial class AttendanceExceptionsViewModel(
 
     private CancellationTokenSource? _searchCts;
     private bool _isClearingExceptionsFilters;
+    private int _exceptionsLoadVersion;
 
     partial void OnExceptionsSearchTextChanged(string value)
     {
@@ -227,6 +228,7 @@ public partial class AttendanceExceptionsViewModel(
 
     public async Task LoadExceptionsAsync()
     {
+        var loadVersion = ++_exceptionsLoadVersion;
         _setBusy(true);
         try
         {
@@ -264,6 +266,8 @@ public partial class AttendanceExceptionsViewModel(
             // If either call throws, neither result is applied and the catch reports the error.
             // The awaits after this only read the completed results.
             await Task.WhenAll(summaryTask, listTask);
+            // A newer load has started since this one; its results take precedence.
+            if (loadVersion != _exceptionsLoadVersion) return;
 
             var summary = await summaryTask;
             var result = await listTask;
@@ -319,12 +323,13 @@ public partial class AttendanceExceptionsViewModel(
         }
         catch (Exception ex)
         {
+            if (loadVersion != _exceptionsLoadVersion) return;
             _setError(ex.Message);
             _errorDialogs.ShowError(AttendanceStrings.ExceptionsTitle, ex.Message);
         }
         finally
         {
-            _setBusy(false);
+            if (loadVersion == _exceptionsLoadVersion) _setBusy(false);
         }
     }
 
