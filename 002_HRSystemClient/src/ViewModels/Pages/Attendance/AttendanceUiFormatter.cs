@@ -39,7 +39,7 @@ public static class AttendanceUiFormatter
         if (!hours.HasValue || hours.Value == 0) return "—";
         
         var h = (int)hours.Value;
-        var m = (int)((hours.Value - h) * 60);
+        var m = (int)(((decimal)hours.Value - h) * 60);
         return $"{h}h {m:D2}m";
     }
 
