@@ -147,10 +147,10 @@ public partial class AuditLogsTabViewModel : ObservableObject
     /// The task is discarded, but FetchLogsAsync catches its own exceptions, so no fault goes
     /// unobserved.
     /// </summary>
-    partial void OnSearchTextChanged(string value) => _ = FetchLogsAsync();
-    partial void OnSelectedAdminUserChanged(AuditLogUserDto? value) => _ = FetchLogsAsync();
-    partial void OnSelectedDateChanged(string value) => _ = FetchLogsAsync();
-    partial void OnSelectedModuleChanged(string value) => _ = FetchLogsAsync();
+    partial void OnSearchTextChanged(string value) { CurrentPage = 1; _ = FetchLogsAsync(); }
+    partial void OnSelectedAdminUserChanged(AuditLogUserDto? value) { CurrentPage = 1; _ = FetchLogsAsync(); }
+    partial void OnSelectedDateChanged(string value) { CurrentPage = 1; _ = FetchLogsAsync(); }
+    partial void OnSelectedModuleChanged(string value) { CurrentPage = 1; _ = FetchLogsAsync(); }
 
     [RelayCommand]
     private async Task GoToPage(string page)
