@@ -26,6 +26,7 @@ public partial class CalendarViewModel : ObservableObject, IRefreshable
     private readonly IDepartmentService _departmentService;
     private readonly INotificationService _notifications;
     private bool _suppressDepartmentReload;
+    private int _loadVersion;
 
     [ObservableProperty]
     private bool _isLoading;
@@ -364,6 +365,7 @@ public partial class CalendarViewModel : ObservableObject, IRefreshable
 
     private async Task LoadEventsAsync()
     {
+        var version = ++_loadVersion;
         IsLoading = true;
         try
         {
@@ -377,6 +379,9 @@ public partial class CalendarViewModel : ObservableObject, IRefreshable
             // Holiday failures are logged and yield an empty list, so events still render without
             // holidays.
             var holidays = await LoadHolidaysForMonthAsync(start, end.Date);
+            // A newer load started while this one awaited, so its results are dropped.
+            if (version != _loadVersion)
+                return;
             var displayEvents = MergeHolidaysIntoEvents(events, holidays);
 
             EventGroups.Clear();
@@ -412,7 +417,8 @@ public partial class CalendarViewModel : ObservableObject, IRefreshable
         }
         finally
         {
-            IsLoading = false;
+            if (version == _loadVersion)
+                IsLoading = false;
         }
     }
 
