@@ -988,7 +988,7 @@ public partial class EmployeeDepartmentsViewModel : ObservableObject
 
         FilteredDeptCandidates.Clear();
         // Members already added are excluded, and at most 20 matches are shown.
-        var filtered = _employeesForDeptDrawer.AsEnumerable().Where(e => !NewDeptMembers.Contains(e));
+        var filtered = _employeesForDeptDrawer.AsEnumerable().Where(e => !NewDeptMembers.Any(m => m.Id == e.Id));
         if (!string.IsNullOrWhiteSpace(DeptMemberSearchQuery))
         {
             var term = DeptMemberSearchQuery.Trim().ToLowerInvariant();
