@@ -369,6 +369,13 @@ public partial class EmployeeDirectoryViewModel : ObservableObject
                     foreach (var e in items)
                         DisplayedEmployees.Add(MapToEmployeeRecord(e));
                     _filteredTotal = total;
+                    // If the current page lies past the last page (e.g. after a delete), move to the
+                    // last page; the page change starts a new load.
+                    if (CurrentPage > TotalPages && TotalPages > 0)
+                    {
+                        CurrentPage = TotalPages;
+                        return;
+                    }
                     // TotalPages/CanGo*/PaginationInfo hängen von _filteredTotal ab,
                     // das sich gerade geändert hat — die Benachrichtigung muss nachgeholt
                     // werden, da _filteredTotal ein einfaches Feld ohne Benachrichtigung ist.
