@@ -15,6 +15,22 @@ public static class LocalizationManager
 
     public static event EventHandler? LanguageChanged;
 
+    /// <summary>
+    /// Calls onChanged with owner on each language change without keeping owner alive; once owner
+    /// is collected, the next change removes the handler.
+    /// </summary>
+    public static void AddWeakLanguageChangedHandler<T>(T owner, Action<T> onChanged) where T : class
+    {
+        var weakOwner = new WeakReference<T>(owner);
+        EventHandler? handler = null;
+        handler = (_, _) =>
+        {
+            if (weakOwner.TryGetTarget(out var target)) onChanged(target);
+            else LanguageChanged -= handler;
+        };
+        LanguageChanged += handler;
+    }
+
     public static void SetLanguage(string cultureName)
     {
         // Any culture starting with "ar" selects Arabic, and everything else falls back to

@@ -164,9 +164,9 @@ namespace HRSystem.Client.ViewModels.Pages.EmployeeProfile
 
         public PersonalInfoViewModel()
         {
-            // The static event holds a reference to this instance for as long as the subscription
-            // exists.
-            LocalizationManager.LanguageChanged += (_, _) => RefreshLocalizedOptions();
+            // The static event holds only a weak reference to this instance, so the subscription
+            // does not keep it alive.
+            LocalizationManager.AddWeakLanguageChangedHandler(this, static self => self.RefreshLocalizedOptions());
         }
 
         public IReadOnlyList<Country> PhoneCountries => Country.All;
