@@ -623,7 +623,7 @@ public partial class EmployeeProfileViewModel : ObservableObject
             NullIfEmpty(Personal.FullEmergencyPhoneNumber),
             null,
             null,
-            PhotoPath ?? e.ProfilePictureUrl,
+            e.ProfilePictureUrl,
             e.Notes,
             null,
             null,
