@@ -55,6 +55,8 @@ public class AttendanceTests : IClassFixture<ApiFactory>
         var workingDays = await admin.GetFromJsonAsync<List<DayOfWeek>>($"api/work-shifts/employees/{ann}/working-days?date={Monday:yyyy-MM-dd}");
         Assert.Equal(new[] { DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday, DayOfWeek.Thursday, DayOfWeek.Friday }, workingDays);
         Assert.Equal(1, Assert.Single((await admin.GetFromJsonAsync<List<WorkShiftDto>>("api/work-shifts/active"))!).EmployeeCount);
+        await Ok<WorkShiftDto>(await admin.PostAsJsonAsync("api/work-shifts",
+            ShiftBody() with { Name = "Night shift", StartTime = TimeSpan.Zero, EndTime = new TimeSpan(8, 0, 0) }));
     }
 
     [Fact]
@@ -108,6 +110,9 @@ public class AttendanceTests : IClassFixture<ApiFactory>
         var wednesday = await admin.GetFromJsonAsync<AttendanceLogDto>($"api/attendance/logs/{logs.Items.Single(l => l.Date == Wednesday).Id}");
         Assert.Equal((0, AttendanceStatus.Present), (tuesday!.LateMinutes, tuesday.Status));
         Assert.Equal((30, AttendanceStatus.Late, 30), (wednesday!.LateMinutes, wednesday.Status, wednesday.OvertimeMinutes));
+        var moved = await Ok<AttendanceLogDto>(await admin.PutAsJsonAsync($"api/attendance/logs/{wednesday.Id}", new UpdateAttendanceLogDto(
+            wednesday.Id, ann, Wednesday.AddDays(1), new TimeSpan(9, 5, 0), new TimeSpan(17, 0, 0), AttendanceStatus.Present)));
+        Assert.Equal(0, moved.LateMinutes);
     }
 
     [Fact]

@@ -28,7 +28,7 @@ public class CompanyTests : IClassFixture<ApiFactory>
         var setup = await client.PostAsJsonAsync("api/company/setup", new CompanySetupDto("Acme Trading", "Acme Trading LLC", null,
             "Retail", null, "Cairo", null, "Egypt", null, null, "info@acme.test", null, "EGP", "Africa/Cairo", "dd/MM/yyyy", 1,
             [], [new CreateDepartmentDto("Sales", "SAL", null, null, null, 0, null)],
-            [new("Ann Lee", "Sales Rep", "Sales", true), new("Bo Kim", "Sales Rep", "Sales", false), new("Cy Dahl", "Clerk", "", false)]));
+            [new("Ann Lee", "Sales Rep", "Sales", true), new("Bo Kim", "Sales Rep", "Sales", false), new("Cy Dahl", "Clerk", "", false), new("Cy Dahl", "Clerk", "", false)]));
         Assert.Equal("Acme Trading", (await setup.Content.ReadFromJsonAsync<CompanyProfileDto>())!.Name);
         (await client.PostAsync("api/company/setup/complete", null)).EnsureSuccessStatusCode();
 
@@ -39,7 +39,8 @@ public class CompanyTests : IClassFixture<ApiFactory>
         Assert.Contains((await client.GetFromJsonAsync<List<DepartmentDto>>("api/departments"))!, d => d.Name == "Sales");
         Assert.Equal(7, (await client.GetFromJsonAsync<List<BusinessHoursDto>>("api/company/business-hours"))!.Count);
         var employees = (await client.GetFromJsonAsync<PagedResult<EmployeeListDto>>("api/employees?Page=1&PageSize=20"))!.Items;
-        Assert.Equal(["EMP-0001", "EMP-0002", "EMP-0003"], employees.Select(e => e.EmployeeCode).Order());
+        Assert.Equal(["EMP-0001", "EMP-0002", "EMP-0003", "EMP-0004"], employees.Select(e => e.EmployeeCode).Order());
+        Assert.Equal(4, employees.Select(e => e.Email).Distinct().Count());
     }
 
     [Fact]

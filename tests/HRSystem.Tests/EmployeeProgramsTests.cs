@@ -34,6 +34,9 @@ public class EmployeeProgramsTests : IClassFixture<ApiFactory>
         var returned = await OkAsync<AssetAssignment>(client.PostAsync($"api/assets/assignments/{assignment.Id}/return", null));
         Assert.NotNull(returned.ReturnedDate);
         Assert.Equal("Available", (await OkAsync<Asset>(client.GetAsync($"api/assets/{laptop.Id}"))).Status);
+        await OkAsync<AssetAssignment>(client.PostAsJsonAsync($"api/assets/{laptop.Id}/assign", new { employeeId = await HireAsync(client, "Bea") }));
+        await FailsAsync(client.PostAsync($"api/assets/assignments/{assignment.Id}/return", null), HttpStatusCode.BadRequest);
+        Assert.Equal("Assigned", (await OkAsync<Asset>(client.GetAsync($"api/assets/{laptop.Id}"))).Status);
         await FailsAsync(client.PostAsJsonAsync("api/assets", new { name = "Phone", purchaseCost = -1m, status = "Available" }),
             HttpStatusCode.BadRequest);
     }
@@ -69,6 +72,8 @@ public class EmployeeProgramsTests : IClassFixture<ApiFactory>
             new { employeeId = employee, planId = closed.Id }), HttpStatusCode.BadRequest)).Message);
         var open = await OkAsync<BenefitPlan>(client.PostAsJsonAsync("api/benefits/plans", new { name = "Dental", isActive = true }));
         await OkAsync<EmployeeBenefitEnrollment>(client.PostAsJsonAsync("api/benefits/enrollments", new { employeeId = employee, planId = open.Id }));
+        await FailsAsync(client.PostAsJsonAsync("api/benefits/enrollments", new { employeeId = employee, planId = open.Id }),
+            HttpStatusCode.BadRequest);
         await FailsAsync(client.DeleteAsync($"api/benefits/plans/{open.Id}"), HttpStatusCode.BadRequest);
 
         var course = await OkAsync<TrainingCourse>(client.PostAsJsonAsync("api/training/courses", new { title = "First aid" }));

@@ -98,6 +98,12 @@ public class EmployeesTests : IClassFixture<ApiFactory>
         Assert.Equal("Anna Lind", (await edited.Content.ReadFromJsonAsync<EmployeeDto>())!.FullName);
         var change = Assert.Single((await client.GetFromJsonAsync<List<CompensationChangeDto>>($"api/employees/{anna.Id}/compensation-history"))!);
         Assert.Equal((null, 1200m, "EUR"), (change.OldSalary, change.NewSalary, change.SalaryCurrency));
+        var noDepartment = await client.PutAsJsonAsync($"api/employees/{anna.Id}", new
+        {
+            FirstName = "Anna", LastName = "Lind", anna.Email, anna.EmployeeCode, DepartmentId = Guid.Empty,
+            EmploymentStatus = EmploymentStatus.Active, Salary = 1200m, SalaryCurrency = "EUR"
+        });
+        Assert.Null((await noDepartment.Content.ReadFromJsonAsync<EmployeeDto>())!.DepartmentId);
 
         Assert.True(await (await client.PutAsJsonAsync($"api/employees/{anna.Id}/department", new AssignEmployeeDepartmentDto(support.Id)))
             .Content.ReadFromJsonAsync<bool>());

@@ -92,8 +92,11 @@ public class PayrollTests : IClassFixture<ApiFactory>
     public async Task Run_is_processed_finalized_and_paid()
     {
         var month = await SetUpMonthAsync("PayMoves");
+        await PostAsync<PayrollDashboardRowDto>(month.Client, $"api/payroll/runs/{month.RunId}/employees/{month.Ada}/send-salary", null);
 
         Assert.Equal(PayrollRunStatus.Finalized, (await TransitionAsync(month, PayrollRunStatus.Finalized)).Status);
+        var finalized = await GetAsync<PayrollDashboardDto>(month.Client, $"api/payroll/dashboard?payrollRunId={month.RunId}");
+        Assert.Equal(PayrollEntryStatus.Paid, finalized.Rows.Single(r => r.EmployeeId == month.Ada).Status);
         var paid = await TransitionAsync(month, PayrollRunStatus.Paid);
         Assert.Equal(PayrollRunStatus.Paid, paid.Status);
         Assert.NotNull(paid.PaidAt);

@@ -369,10 +369,17 @@ namespace HRSystem.Client.ViewModels.Pages
                         }
                         else
                         {
-                            bool finalized = await _employeeService.FinalizeEmployeeAsync(
-                                createResult.Id,
-                                new FinalizeEmployeeDto(sendInvitationEmail, true, roleId));
-                            systemAccessFailed = !finalized;
+                            try
+                            {
+                                bool finalized = await _employeeService.FinalizeEmployeeAsync(
+                                    createResult.Id,
+                                    new FinalizeEmployeeDto(sendInvitationEmail, true, roleId));
+                                systemAccessFailed = !finalized;
+                            }
+                            catch (Exception)
+                            {
+                                systemAccessFailed = true;
+                            }
                         }
                     }
 
