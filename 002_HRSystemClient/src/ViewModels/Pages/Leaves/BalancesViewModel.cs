@@ -159,6 +159,7 @@ public partial class BalancesViewModel : ObservableObject
 
     public async Task LoadAsync(CancellationToken cancellationToken = default)
     {
+        var version = ++_loadVersion;
         IsLoading = true;
         try
         {
@@ -174,7 +175,7 @@ public partial class BalancesViewModel : ObservableObject
                 PageSize: PageSize);
             var result = await _leaveService.GetBalancesAsync(filter);
             // On a null result the previous rows and totals stay as they were.
-            if (result is null) return;
+            if (result is null || version != _loadVersion) return;
 
             FilteredTotal = result.TotalCount;
             DisplayedBalances.Clear();
@@ -197,7 +198,7 @@ public partial class BalancesViewModel : ObservableObject
 
             PaginationPageItemsBuilder.Rebuild(BalancesPageItems, BalancesCurrentPage, BalancesTotalPages);
         }
-        finally { IsLoading = false; }
+        finally { if (version == _loadVersion) IsLoading = false; }
     }
 
     // ===== Filters =====
@@ -207,6 +208,7 @@ public partial class BalancesViewModel : ObservableObject
     [ObservableProperty] private DepartmentSelectDto? _selectedDepartment;
     private bool _suppressDepartmentReload;
     private bool _departmentsLoaded;
+    private int _loadVersion;
 
     /// <summary>
     /// BalancesTotalPages is not listed because it depends only on FilteredTotal.
