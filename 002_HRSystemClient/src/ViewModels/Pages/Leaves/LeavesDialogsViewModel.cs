@@ -218,6 +218,9 @@ public partial class LeavesDialogsViewModel : ObservableObject
     private string _newLeaveEmployeeName;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(IsNewLeaveAnnual))]
+    [NotifyPropertyChangedFor(nameof(IsNewLeaveSick))]
+    [NotifyPropertyChangedFor(nameof(IsNewLeavePersonal))]
     private LeaveNewLeaveCategoryKey _newLeaveCategoryKey;
 
     [ObservableProperty]
