@@ -802,7 +802,7 @@ public partial class PayrollViewModel : ObservableObject, IRefreshable
                 TotalEarnings = dto.TotalEarnings,
                 TotalDeductions = dto.TotalDeductions,
                 NetSalary = dto.NetSalary,
-                NetSalaryInWords = $"{NumberToWords(dto.NetSalary)} DOLLARS ONLY"
+                NetSalaryInWords = $"{NumberToWords(dto.NetSalary)} {Currency.NormalizeCode(dto.Currency)} ONLY"
             };
 
             IsPayStatementOpen = true;
