@@ -128,11 +128,19 @@ public partial class RoleManagementViewModel : ObservableObject, IRefreshable
         RoleDescription = role.Description ?? string.Empty;
         EditorError = null;
 
-        var rolePermissions = await _roleService.GetPermissionsByRoleIdAsync(role.Id);
-        // Checkboxes are matched by PermissionKey string here, but saving sends permission Ids.
-        // The groups come from the last LoadAsync, so if that failed the editor shows no groups.
-        BuildPermissionCheckboxes(rolePermissions ?? new List<string>());
-        IsEditorOpen = true;
+        try
+        {
+            var rolePermissions = await _roleService.GetPermissionsByRoleIdAsync(role.Id);
+            // Checkboxes are matched by PermissionKey string here, but saving sends permission Ids.
+            // The groups come from the last LoadAsync, so if that failed the editor shows no groups.
+            BuildPermissionCheckboxes(rolePermissions ?? new List<string>());
+            IsEditorOpen = true;
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Failed to load role permissions");
+            _notifications.ShowError("Role", "Failed to load role permissions. Please try again.");
+        }
     }
 
     [RelayCommand]
