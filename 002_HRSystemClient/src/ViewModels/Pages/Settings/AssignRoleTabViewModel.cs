@@ -242,9 +242,10 @@ namespace HRSystem.Client.ViewModels.Pages.Settings
                 return;
             }
 
+            var employee = SelectedEmployee;
             try
             {
-                var result = await _userService.AssignRolesToEmployeeAsync(SelectedEmployee.EmployeeId, selectedRoleIds);
+                var result = await _userService.AssignRolesToEmployeeAsync(employee.EmployeeId, selectedRoleIds);
 
                 if (result is null)
                 {
@@ -255,10 +256,11 @@ namespace HRSystem.Client.ViewModels.Pages.Settings
                 }
 
                 // Sync the row in place so the list reflects the new login/role state.
-                SelectedEmployee.Apply(result.Access);
+                employee.Apply(result.Access);
                 // The baseline becomes the server's returned roles, so HasChanges reads false
                 // after a save that applied what was sent.
-                _originalRoleIds = result.Access.RoleIds.ToList();
+                if (SelectedEmployee == employee)
+                    _originalRoleIds = result.Access.RoleIds.ToList();
                 OnPropertyChanged(nameof(SelectedHasLogin));
                 OnPropertyChanged(nameof(SelectedLoginHint));
                 OnPropertyChanged(nameof(HasChanges));
@@ -275,7 +277,7 @@ namespace HRSystem.Client.ViewModels.Pages.Settings
                 {
                     _notifications.ShowSuccess(
                         Res("AssignRole_Saved", "Saved"),
-                        string.Format(Res("AssignRole_SavedDetail", "Roles updated for {0}."), SelectedEmployee.Name));
+                        string.Format(Res("AssignRole_SavedDetail", "Roles updated for {0}."), employee.Name));
                 }
             }
             catch (Exception ex)
