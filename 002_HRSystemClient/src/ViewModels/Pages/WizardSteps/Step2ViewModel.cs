@@ -18,6 +18,7 @@ public partial class Step2ViewModel : BaseViewModel
     private readonly INotificationService _notifications;
     private int _lookupsVersion;
     private int _positionsVersion;
+    private int _managersVersion;
     private bool _suppressDepartmentChange;
 
     [ObservableProperty] private string _employeeId = string.Empty;
@@ -124,6 +125,7 @@ public partial class Step2ViewModel : BaseViewModel
         // the lists are rebuilt with new objects.
         var selectedDeptId = SelectedDepartmentItem?.Id;
         var selectedPosId = SelectedPositionItem?.Id;
+        var selectedManager = DirectManager;
         try
         {
             var depts = await _employeeService.GetDepartmentsForSelectAsync();
@@ -180,6 +182,8 @@ public partial class Step2ViewModel : BaseViewModel
             {
                 await LoadPositionsForDepartmentAsync(SelectedDepartmentItem.Id, selectedPosId);
                 await LoadManagersForDepartmentAsync(SelectedDepartmentItem.Id);
+                if (version == _lookupsVersion && !string.IsNullOrEmpty(selectedManager) && Managers.Contains(selectedManager))
+                    DirectManager = selectedManager;
             }
             else
             {
@@ -200,6 +204,7 @@ public partial class Step2ViewModel : BaseViewModel
     {
         // The manager list and the chosen manager are cleared before the fetch, so a name from the
         // previous department never stays selected.
+        var version = ++_managersVersion;
         Managers.Clear();
         DirectManager = "";
 
@@ -223,6 +228,7 @@ public partial class Step2ViewModel : BaseViewModel
 
             await System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
             {
+                if (version != _managersVersion) return;
                 ManagersForSelect = eligibleManagers;
                 Managers.Clear();
                 foreach (var m in eligibleManagers)
@@ -234,6 +240,7 @@ public partial class Step2ViewModel : BaseViewModel
         {
             await System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
             {
+                if (version != _managersVersion) return;
                 ManagersForSelect = Array.Empty<EmployeeSelectDto>();
                 Managers.Clear();
                 OnPropertyChanged(nameof(ManagersForSelect));
