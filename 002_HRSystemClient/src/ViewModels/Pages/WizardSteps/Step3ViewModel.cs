@@ -36,6 +36,7 @@ namespace HRSystem.Client.ViewModels.Pages.WizardSteps
         /// </summary>
         private bool _suppressRoleChange;
         private bool _rolesLoaded;
+        private int _permissionsLoadVersion;
 
         #region Header
 
@@ -282,6 +283,7 @@ namespace HRSystem.Client.ViewModels.Pages.WizardSteps
 
         private async Task LoadRolePermissionsAsync(string roleName)
         {
+            var version = ++_permissionsLoadVersion;
             try
             {
                 var role = FindRole(roleName);
@@ -308,6 +310,7 @@ namespace HRSystem.Client.ViewModels.Pages.WizardSteps
                     // Only reached when the DTO gives no usable entry. Blank results from the
                     // service are filtered the same way.
                     var allPerms = await _roleManagementService.GetPermissionsByRoleIdAsync(role.Id);
+                    if (version != _permissionsLoadVersion) return;
                     permissions = allPerms?.Where(p => !string.IsNullOrWhiteSpace(p)).ToList() ?? [];
                 }
 
@@ -317,6 +320,7 @@ namespace HRSystem.Client.ViewModels.Pages.WizardSteps
             }
             catch (Exception)
             {
+                if (version != _permissionsLoadVersion) return;
                 SelectedRolePermissions = [];
                 PermissionsSummary.Clear();
                 ClearModuleToggles();
