@@ -42,12 +42,21 @@ public partial class CtlCompanyProfile : UserControl
         if (dialog.ShowDialog() == true)
         {
             var bitmap = new BitmapImage();
-            bitmap.BeginInit();
-            bitmap.UriSource = new Uri(dialog.FileName, UriKind.Absolute);
-            // OnLoad reads the whole file at EndInit, so the image file is not kept open after
-            // loading.
-            bitmap.CacheOption = BitmapCacheOption.OnLoad;
-            bitmap.EndInit();
+            try
+            {
+                bitmap.BeginInit();
+                bitmap.UriSource = new Uri(dialog.FileName, UriKind.Absolute);
+                // OnLoad reads the whole file at EndInit, so the image file is not kept open after
+                // loading.
+                bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                bitmap.EndInit();
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("The selected file could not be loaded as an image.", "Select Company Logo",
+                    MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
             LogoPreview.Source = bitmap;
 
             LogoPreviewContainer.Visibility = Visibility.Visible;
