@@ -85,9 +85,9 @@ public partial class Step2View : UserControl
     private void ContractStartDate_LostFocus(object sender, RoutedEventArgs e)
     {
         var textBox = (TextBox)sender;
-        // Parses with the current culture; on success the long form is shown, which TextChanged
+        // Parses month-first with the invariant culture; on success the long form is shown, which TextChanged
         // leaves alone because it contains letters.
-        if (DateTime.TryParse(textBox.Text, out var date))
+        if (DateTime.TryParse(textBox.Text, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
         {
             _isFormattingStartDate = true;
             textBox.Text = date.ToString("MMM dd, yyyy");
@@ -187,7 +187,7 @@ public partial class Step2View : UserControl
     private void ContractEndDate_LostFocus(object sender, RoutedEventArgs e)
     {
         var textBox = (TextBox)sender;
-        if (DateTime.TryParse(textBox.Text, out var date))
+        if (DateTime.TryParse(textBox.Text, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
         {
             _isFormattingEndDate = true;
             textBox.Text = date.ToString("MMM dd, yyyy");
