@@ -26,6 +26,8 @@ public partial class Step3View : UserControl
         var files = (string[])e.Data.GetData(DataFormats.FileDrop)!;
         foreach (var filePath in files)
         {
+            if (Directory.Exists(filePath))
+                continue;
             var info = new FileInfo(filePath);
             // Each item carries a callback that removes it from the list; the same path dropped
             // twice is added twice.
