@@ -21,8 +21,9 @@ public class UpdateWorkShiftValidator : AbstractValidator<UpdateWorkShiftDto>
         RuleFor(x => x.Description)
             .MaximumLength(500).WithMessage("{PropertyName} must not exceed {MaxLength} characters");
 
+        // NotNull rejects only null, so a midnight start is accepted.
         RuleFor(x => x.StartTime)
-            .NotEmpty().WithMessage("{PropertyName} is required");
+            .NotNull().WithMessage("{PropertyName} is required");
 
         RuleFor(x => x.EndTime)
             .NotEmpty().WithMessage("{PropertyName} is required")
