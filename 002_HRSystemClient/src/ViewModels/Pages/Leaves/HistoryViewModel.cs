@@ -168,6 +168,7 @@ public partial class HistoryViewModel : ObservableObject
     /// swaps in new option instances and reselects the same values.
     /// </summary>
     private bool _refreshingLocalized;
+    private int _loadVersion;
 
     partial void OnHistorySearchChanged(string value)
     {
@@ -205,6 +206,7 @@ public partial class HistoryViewModel : ObservableObject
 
     public async Task LoadAsync(CancellationToken cancellationToken = default)
     {
+        var version = ++_loadVersion;
         // A blank search is sent as null and any other search is trimmed. For example, "  Ann "
         // becomes "Ann".
         var filter = new LeaveHistoryFilterDto(
@@ -214,8 +216,9 @@ public partial class HistoryViewModel : ObservableObject
             PageSize);
 
         var result = await _leaveService.GetHistoryAsync(filter);
-        // On a null result the previous rows, total and pager stay as they were.
-        if (result is null) return;
+        // On a null result, or once a newer load has started, the previous rows, total and pager
+        // stay as they were.
+        if (result is null || version != _loadVersion) return;
 
         FilteredTotal = result.TotalCount;
         DisplayedHistory.Clear();

@@ -35,6 +35,7 @@ public partial class RequestsViewModel : ObservableObject
     /// filters does not jump back to page 1 and reload.
     /// </summary>
     private bool _refreshingLocalized;
+    private int _loadVersion;
     // ── Filters
     public ObservableCollection<FilterOption<LeaveCategory?>> LeaveTypeFilterOptions { get; } = new();
     public ObservableCollection<FilterOption<LeavePeriodFilterKind>> PeriodFilterOptions { get; } = new();
@@ -220,6 +221,7 @@ public partial class RequestsViewModel : ObservableObject
 
     public async Task LoadAsync(CancellationToken cancellationToken = default)
     {
+        var version = ++_loadVersion;
         // A blank search is sent as null, meaning no text filter; other text is trimmed first.
         var filter = new LeaveRequestFilterDto(
             string.IsNullOrWhiteSpace(RequestsSearch) ? null : RequestsSearch.Trim(),
@@ -229,8 +231,9 @@ public partial class RequestsViewModel : ObservableObject
             RequestsCurrentPage, PageSize);
 
         var page = await _leaveService.GetRequestsAsync(filter);
-        // A null result leaves the current rows, total and selection unchanged.
-        if (page is null) return;
+        // A null result, or one overtaken by a newer load, leaves the current rows, total and
+        // selection unchanged.
+        if (page is null || version != _loadVersion) return;
 
         FilteredTotal = page.TotalCount;
 
