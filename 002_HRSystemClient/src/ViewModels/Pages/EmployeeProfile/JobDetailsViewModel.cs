@@ -21,6 +21,8 @@ public partial class JobDetailsViewModel : ObservableObject
 
 	private bool _isPopulatingFromDto;
 	private bool _syncingOptions;
+	private int _managersVersion;
+	private int _positionsVersion;
 
 	/// <summary>
 	/// Returns the key itself when the resource is missing or is not a string.
@@ -263,6 +265,8 @@ public partial class JobDetailsViewModel : ObservableObject
 
 	public async Task LoadManagersForDepartmentAsync(Guid? departmentId)
 	{
+		// A fetch overtaken by a later department change leaves the list to the later one.
+		var version = ++_managersVersion;
 		await UiThreadHelper.RunOnUiAsync(() =>
 		{
 			// Clear right away so managers from the previous department are not shown while the
@@ -286,6 +290,7 @@ public partial class JobDetailsViewModel : ObservableObject
 				.OrderBy(m => m.FullName)
 				.ToList();
 
+			if (version != _managersVersion) return;
 			await UiThreadHelper.RunOnUiAsync(() =>
 			{
 				ManagerOptions.Clear();
@@ -297,6 +302,7 @@ public partial class JobDetailsViewModel : ObservableObject
 		catch (Exception ex)
 		{
 			_logger.LogError(ex, nameof(LoadManagersForDepartmentAsync));
+			if (version != _managersVersion) return;
 			await UiThreadHelper.RunOnUiAsync(() =>
 			{
 				// On failure the list is reduced to the placeholder alone rather than left
@@ -309,6 +315,7 @@ public partial class JobDetailsViewModel : ObservableObject
 
 	public async Task LoadPositionsForDepartmentAsync(Guid? departmentId)
 	{
+		var version = ++_positionsVersion;
 		await UiThreadHelper.RunOnUiAsync(() =>
 		{
 			// The selected job title is cleared along with the list, because it belongs to the old
@@ -323,6 +330,7 @@ public partial class JobDetailsViewModel : ObservableObject
 		try
 		{
 			var positions = await _employeeService.GetPositionsByDepartmentAsync(departmentId.Value);
+			if (version != _positionsVersion) return;
 			await UiThreadHelper.RunOnUiAsync(() =>
 			{
 				JobTitleOptions.Clear();
@@ -333,6 +341,7 @@ public partial class JobDetailsViewModel : ObservableObject
 		catch (Exception ex)
 		{
 			_logger.LogError(ex, nameof(LoadPositionsForDepartmentAsync));
+			if (version != _positionsVersion) return;
 			await UiThreadHelper.RunOnUiAsync(() => JobTitleOptions.Clear());
 		}
 	}
