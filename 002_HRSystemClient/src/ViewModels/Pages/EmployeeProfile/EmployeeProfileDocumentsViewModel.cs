@@ -76,12 +76,12 @@ public partial class EmployeeProfileDocumentsViewModel : ObservableObject, IUplo
         _sessionManager = sessionManager;
         // Category options and the labels of already listed documents both depend on the current
         // language, so both are refreshed together.
-        LocalizationManager.LanguageChanged += (_, _) =>
+        LocalizationManager.AddWeakLanguageChangedHandler(this, static self =>
         {
-            foreach (var c in DocumentCategories)
+            foreach (var c in self.DocumentCategories)
                 c.RefreshDisplay();
-            RelabelDocuments();
-        };
+            self.RelabelDocuments();
+        });
     }
 
     private void RelabelDocuments()

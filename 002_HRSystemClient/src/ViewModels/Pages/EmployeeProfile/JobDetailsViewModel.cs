@@ -47,7 +47,7 @@ public partial class JobDetailsViewModel : ObservableObject
 		// OnSelectedManagerItemChanged rely on that to recognise them.
 		NoManagerPlaceholder = new EmployeeSelectDto(Guid.Empty, Res("Profile_NoManager"), null, null, null, null);
 		NoWorkShiftPlaceholder = new WorkShiftSelectItem(Guid.Empty, Res("Profile_NoWorkShift"));
-		LocalizationManager.LanguageChanged += (_, _) => { RefreshLocalizedOptions(); };
+		LocalizationManager.AddWeakLanguageChangedHandler(this, static self => self.RefreshLocalizedOptions());
 	}
 
 	// ── Salary currency list ───────────────────────────────────────────────────

@@ -28,11 +28,11 @@ public partial class TimelineViewModel : ObservableObject
     {
         // Re-applies the last DTO so every Res() text picks up the new language. Before any DTO,
         // nothing is rebuilt.
-        LocalizationManager.LanguageChanged += (_, _) =>
+        LocalizationManager.AddWeakLanguageChangedHandler(this, static self =>
         {
-            if (_lastDto is not null)
-                ApplyFromDto(_lastDto);
-        };
+            if (self._lastDto is not null)
+                self.ApplyFromDto(self._lastDto);
+        });
     }
 
     [ObservableProperty]
