@@ -121,6 +121,7 @@ public partial class AttendanceLogsViewModel : ObservableObject
         || LogsFilterDate.HasValue;
 
     private bool _isClearingLogsFilters;
+    private int _logsLoadVersion;
 
     [RelayCommand]
     private async Task ClearLogsFilters()
@@ -247,6 +248,7 @@ public partial class AttendanceLogsViewModel : ObservableObject
 
     public async Task LoadLogsAsync()
     {
+        var loadVersion = ++_logsLoadVersion;
         _setBusy(true);
         _setError(null);
         try
@@ -285,6 +287,8 @@ public partial class AttendanceLogsViewModel : ObservableObject
                 SortDescending: true);
 
             var paged = await _attendanceService.GetLogsAsync(filter);
+            // A newer load has started since this one; its results take precedence.
+            if (loadVersion != _logsLoadVersion) return;
 
             // Clearing happens only after a successful call. If GetLogsAsync throws, the previous
             // rows stay on screen. A null result leaves the list empty and the page counts
@@ -315,16 +319,18 @@ public partial class AttendanceLogsViewModel : ObservableObject
         }
         catch (ApiException ex)
         {
+            if (loadVersion != _logsLoadVersion) return;
             // Fall back to a fixed message when the API supplies a blank one.
             _setError(string.IsNullOrWhiteSpace(ex.Message) ? AttendanceStrings.LogsLoadFailed : ex.Message);
         }
         catch (Exception ex)
         {
+            if (loadVersion != _logsLoadVersion) return;
             _setError(ex.Message);
         }
         finally
         {
-            _setBusy(false);
+            if (loadVersion == _logsLoadVersion) _setBusy(false);
         }
     }
 

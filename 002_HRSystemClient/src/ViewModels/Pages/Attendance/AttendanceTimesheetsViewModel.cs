@@ -24,6 +24,7 @@ namespace HRSystem.Client.ViewModels.Pages.Attendance
         private List<DepartmentSelectDto>? _departmentSelectList;
         private AttendanceDialogsViewModel? _dialogs;
         private CancellationTokenSource? _searchCts;
+        private int _timesheetsLoadVersion;
 
         public void AttachDialogs(AttendanceDialogsViewModel dialogs) => _dialogs = dialogs;
 
@@ -382,7 +383,8 @@ namespace HRSystem.Client.ViewModels.Pages.Attendance
         public async Task LoadTimesheetsAsync()
         {
             // IsTimesheetsBusy controls this page's commands. _setBusy drives the shared busy
-            // indicator. Both are reset in finally, including on error.
+            // indicator. Both are reset in finally, including on error, by the newest load.
+            var loadVersion = ++_timesheetsLoadVersion;
             IsTimesheetsBusy = true;
             _setBusy(true);
             try
@@ -402,6 +404,8 @@ namespace HRSystem.Client.ViewModels.Pages.Attendance
                 // If either request fails, nothing below runs and the current cards and rows stay
                 // as they are.
                 await Task.WhenAll(summaryTask, listTask);
+                // A newer load has started since this one; its results take precedence.
+                if (loadVersion != _timesheetsLoadVersion) return;
 
                 var summary = await summaryTask;
                 var paged = await listTask;
@@ -468,13 +472,17 @@ namespace HRSystem.Client.ViewModels.Pages.Attendance
             }
             catch (Exception ex)
             {
+                if (loadVersion != _timesheetsLoadVersion) return;
                 _setError(ex.Message);
                 _errorDialogs.ShowError(AttendanceStrings.TimesheetsTitle, ex.Message);
             }
             finally
             {
-                IsTimesheetsBusy = false;
-                _setBusy(false);
+                if (loadVersion == _timesheetsLoadVersion)
+                {
+                    IsTimesheetsBusy = false;
+                    _setBusy(false);
+                }
             }
         }
     }

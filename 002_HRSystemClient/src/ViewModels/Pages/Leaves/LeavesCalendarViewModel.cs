@@ -22,6 +22,7 @@ public partial class LeavesCalendarViewModel : ObservableObject
     private DateTime _calendarMonth;
     private bool _departmentsLoaded;
     private bool _suppressDepartmentReload;
+    private int _loadVersion;
 
     [ObservableProperty]
     private DepartmentSelectDto? _selectedDepartment;
@@ -124,6 +125,7 @@ public partial class LeavesCalendarViewModel : ObservableObject
 
     public async Task LoadAsync(CancellationToken cancellationToken = default)
     {
+        var version = ++_loadVersion;
         IsLoading = true;
         try
         {
@@ -136,8 +138,9 @@ public partial class LeavesCalendarViewModel : ObservableObject
                 : null;
 
             var calendar = await _leaveService.GetCalendarAsync(_calendarMonth.Year, _calendarMonth.Month, departmentId);
-            // A null result leaves the previously shown days in place.
-            if (calendar is null) return;
+            // A null result, or one overtaken by a newer load, leaves the previously shown days in
+            // place.
+            if (calendar is null || version != _loadVersion) return;
 
             CalendarDays.Clear();
             foreach (var day in calendar.Days)
@@ -148,13 +151,13 @@ public partial class LeavesCalendarViewModel : ObservableObject
                 CalendarDays.Add(new CalendarDay(day.DayNumber, day.IsToday, entries));
             }
         }
-        finally { IsLoading = false; }
+        finally { if (version == _loadVersion) IsLoading = false; }
     }
 
     partial void OnSelectedDepartmentChanged(DepartmentSelectDto? value)
     {
         if (_suppressDepartmentReload) return;
-        // Fire-and-forget: this load is neither awaited nor cancelled when another starts.
+        // Fire-and-forget: a load overtaken by a newer one drops its result.
         _ = LoadAsync();
     }
 
