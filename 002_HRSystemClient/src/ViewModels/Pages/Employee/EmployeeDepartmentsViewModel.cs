@@ -427,6 +427,13 @@ public partial class EmployeeDepartmentsViewModel : ObservableObject
     {
         var filteredAll = GetFilteredDepartments();
         _deptFilteredTotal = filteredAll.Count;
+        // If the current page lies past the last page (e.g. after a delete), move to the last
+        // page; the page change applies the filters again.
+        if (DeptCurrentPage > DeptTotalPages && DeptTotalPages > 0)
+        {
+            DeptCurrentPage = DeptTotalPages;
+            return;
+        }
         OnPropertyChanged(nameof(DeptTotalPages));
         OnPropertyChanged(nameof(DeptPaginationInfo));
         OnPropertyChanged(nameof(DeptCanGoNextPage));

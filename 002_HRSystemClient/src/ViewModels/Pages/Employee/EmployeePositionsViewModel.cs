@@ -576,6 +576,13 @@ public partial class EmployeePositionsViewModel : ObservableObject
     {
         var filtered = GetFilteredPositions();
         _positionFilteredTotal = filtered.Count;
+        // If the current page lies past the last page (e.g. after a delete), move to the last
+        // page; the page change applies the filters again.
+        if (PositionCurrentPage > PositionTotalPages && PositionTotalPages > 0)
+        {
+            PositionCurrentPage = PositionTotalPages;
+            return;
+        }
 
         OnPropertyChanged(nameof(PositionTotalPages));
         OnPropertyChanged(nameof(PositionPaginationInfo));
