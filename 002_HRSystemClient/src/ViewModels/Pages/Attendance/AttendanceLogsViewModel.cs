@@ -297,6 +297,14 @@ public partial class AttendanceLogsViewModel : ObservableObject
             if (paged is not null)
             {
                 LogsTotalPages = PaginationFormatter.TotalPages(paged.TotalCount, PageSize);
+                // If the current page lies past the last page (e.g. after a delete), the last page
+                // is loaded instead.
+                if (LogsCurrentPage > LogsTotalPages && LogsTotalPages > 0)
+                {
+                    LogsCurrentPage = LogsTotalPages;
+                    await LoadLogsAsync();
+                    return;
+                }
                 LogsPaginationInfo = PaginationFormatter.FormatResultRange(LogsCurrentPage, PageSize, paged.TotalCount, "results");
                 BuildLogsPageItems();
 
