@@ -103,6 +103,7 @@ public class EmployeesTests : IClassFixture<ApiFactory>
             FirstName = "Anna", LastName = "Lind", anna.Email, anna.EmployeeCode, DepartmentId = Guid.Empty,
             EmploymentStatus = EmploymentStatus.Active, Salary = 1200m, SalaryCurrency = "EUR"
         });
+        Assert.Equal(HttpStatusCode.OK, noDepartment.StatusCode);
         Assert.Null((await noDepartment.Content.ReadFromJsonAsync<EmployeeDto>())!.DepartmentId);
 
         Assert.True(await (await client.PutAsJsonAsync($"api/employees/{anna.Id}/department", new AssignEmployeeDepartmentDto(support.Id)))
