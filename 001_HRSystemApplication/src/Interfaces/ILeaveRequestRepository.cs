@@ -29,7 +29,7 @@ public interface ILeaveRequestRepository : IRepository<LeaveRequest>
     /// <summary>Sums business days for approved requests bounded by the given date range (used by reports).</summary>
     Task<int> SumApprovedBusinessDaysAsync(DateOnly rangeStart, DateOnly rangeEnd);
 
-    /// <summary>Paged raw request history grouped by employee (Phase 4 Leave 360).</summary>
+    /// <summary>Paged raw request history grouped by employee.</summary>
     Task<PagedResult<LeaveRequest>> GetHistoryPagedAsync(LeaveHistoryFilterDto filter);
 
     /// <summary>

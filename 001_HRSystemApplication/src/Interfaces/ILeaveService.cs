@@ -29,12 +29,12 @@ public interface ILeaveService
 
     Task<Result<PagedResult<LeaveBalanceRowDto>>> GetBalancesPagedAsync(LeaveBalanceFilterDto filter);
 
-    /// <summary>Phase 4 — paged raw request history with per-category counters.</summary>
+    /// <summary>Paged raw request history with per-category counters.</summary>
     Task<Result<PagedResult<LeaveHistoryRowDto>>> GetHistoryPagedAsync(LeaveHistoryFilterDto filter);
 
-    /// <summary>Phase 4 — month-grid projection of approved leaves with department filtering.</summary>
+    /// <summary>Month-grid projection of approved leaves with department filtering.</summary>
     Task<Result<LeaveCalendarDto>> GetCalendarAsync(int year, int month, Guid? departmentId = null);
 
-    /// <summary>Phase 4 — headline metrics + 30-day buckets + per-department breakdown + recent activity.</summary>
+    /// <summary>Headline metrics + 30-day buckets + per-department breakdown + recent activity.</summary>
     Task<Result<LeaveReportsSummaryDto>> GetReportsSummaryAsync(DateOnly? from, DateOnly? to);
 }
