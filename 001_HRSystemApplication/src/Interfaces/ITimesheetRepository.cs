@@ -21,9 +21,9 @@ public interface ITimesheetRepository : IRepository<Timesheet>
     Task<List<Timesheet>> GetByStatusAsync(TimesheetStatus status);
     Task<Dictionary<TimesheetStatus, int>> GetCountByStatusAsync(DateOnly periodStart, DateOnly periodEnd);
     /// <summary>
-    /// TotalEmployees is a count; the other four totals are decimal amounts.
+    /// PendingApprovalCount is a count; the other four totals are decimal amounts.
     /// </summary>
-    Task<(decimal TotalRegular, decimal TotalOvertime, decimal TotalDeductions, decimal TotalCost, int TotalEmployees)>
+    Task<(decimal TotalWorkHours, decimal TotalLateHours, decimal TotalOvertimeHours, decimal TotalAbsentDays, int PendingApprovalCount)>
         GetPeriodSummaryAsync(DateOnly periodStart, DateOnly periodEnd);
     /// <summary>
     /// Applies one status to every id in the list; userId travels with the change.

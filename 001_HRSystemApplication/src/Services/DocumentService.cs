@@ -398,13 +398,13 @@ public class DocumentService : IDocumentService
             var expiredCount = documents.Count(d => d.Status == DocumentStatus.Expired);
             // Approved documents are not counted in this total. For example, 3 approved, 2 pending
             // and 1 expired give 3. Documents in any other status fall into none of the counts.
-            var totalMandatory = pendingCount + expiredCount;
+            var needReportsCount = pendingCount + expiredCount;
 
             var compliance = new DocumentComplianceDto(
                 approvedCount,
                 pendingCount,
                 expiredCount,
-                totalMandatory,
+                needReportsCount,
                 documentDtos);
 
             await _unitOfWork.SaveChangesAsync();

@@ -476,15 +476,15 @@ public class TimesheetService : ITimesheetService
 
         try
         {
-            var (totalWorkHours, averageAttendance, totalLateHours, totalOvertimeHours, employeeCount) =
+            var (totalWorkHours, totalLateHours, totalOvertimeHours, missedAttendanceDays, pendingApprovalCount) =
                 await _timesheetRepository.GetPeriodSummaryAsync(periodStart, periodEnd);
 
             var summary = new TimesheetSummaryDto(
                 totalWorkHours, 
-                averageAttendance, 
                 totalLateHours, 
                 totalOvertimeHours, 
-                employeeCount);
+                missedAttendanceDays, 
+                pendingApprovalCount);
 
             await _unitOfWork.SaveChangesAsync();
             return Result<TimesheetSummaryDto>.Success(summary);

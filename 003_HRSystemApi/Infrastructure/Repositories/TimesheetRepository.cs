@@ -61,7 +61,7 @@ public class TimesheetRepository : Repository<Timesheet>, ITimesheetRepository
             .Select(g => new { Status = g.Key, Count = g.Count() })
             .ToDictionaryAsync(x => x.Status, x => x.Count);
 
-    public async Task<(decimal TotalRegular, decimal TotalOvertime, decimal TotalDeductions, decimal TotalCost, int TotalEmployees)>
+    public async Task<(decimal TotalWorkHours, decimal TotalLateHours, decimal TotalOvertimeHours, decimal TotalAbsentDays, int PendingApprovalCount)>
         GetPeriodSummaryAsync(DateOnly periodStart, DateOnly periodEnd)
     {
         var totals = await Set
