@@ -11,8 +11,8 @@ public interface IPerformanceReviewCycleRepository : IRepository<PerformanceRevi
     Task<List<PerformanceReviewCycle>> GetActiveCyclesAsync();
     Task<List<PerformanceReviewCycleSelectDto>> GetCycleSelectListAsync();
     /// <summary>
-    /// The count and the sample names come back together, so a preview can show the total beside a
-    /// few names. departmentId may be null.
+    /// The count and the department names come back together, so a preview can show the total
+    /// beside the departments it spans. departmentId may be null.
     /// </summary>
-    Task<(int Count, List<string> SampleNames)> CountAffectedEmployeesAsync(Guid? departmentId);
+    Task<(int Count, List<string> DepartmentNames)> CountAffectedEmployeesAsync(Guid? departmentId);
 }

@@ -704,8 +704,8 @@ public class AttendanceService : IAttendanceService
     private static EmployeeAttendanceDayDto MapToEmployeeDayDto(AttendancePeriodCalculator.DayResult day)
     {
         // Pending days are split in two. Days outside the scheduled partition that show "—" go to
-        // isPending. Pending days inside the partition go to IsPending. No day sets both.
-        var isPending = day.StatusName == "—"
+        // isFuture. Pending days inside the partition go to IsPending. No day sets both.
+        var isFuture = day.StatusName == "—"
                         && day.Kind == AttendancePeriodCalculator.DayKind.Pending
                         && !day.CountsTowardScheduledPartition;
         // A worked holiday is still reported as a holiday day.
@@ -722,7 +722,7 @@ public class AttendanceService : IAttendanceService
             day.IsLate,
             day.Kind == AttendancePeriodCalculator.DayKind.NonWorking,
             isHolidayDay,
-            isPending,
+            isFuture,
             IsPending: day.Kind == AttendancePeriodCalculator.DayKind.Pending
                              && day.CountsTowardScheduledPartition,
             IsNotEmployed: day.Kind == AttendancePeriodCalculator.DayKind.NotEmployed,

@@ -108,8 +108,7 @@ public class AuditLogQueryService : IAuditLogQueryService
     {
         if (user?.Employee != null)
         {
-            var full = $"{user.Employee.FirstName} {user.Employee.LastName}".Trim();
-            return full;
+            return $"{user.Employee.FirstName} {user.Employee.LastName}".Trim();
         }
         return user?.Email ?? "Unknown";
     }

@@ -1561,7 +1561,7 @@ namespace HRSystem.Application.Services
             // Adjustments arrive for the whole run, and only this employee's Bonus and Deduction
             // rows count. Amounts are always positive, so the type decides the sign; other types
             // are ignored.
-            var adjustmentBonusAdjacent = adjustments
+            var adjustmentBonuses = adjustments
                 .Where(a => a.EmployeeId == emp.Id && a.AdjustmentType == PayrollAdjustmentType.Bonus)
                 .Sum(a => a.Amount);
             var adjustmentDeductions = adjustments
@@ -1590,7 +1590,7 @@ namespace HRSystem.Application.Services
                 // Gross starts from basic plus bonus adjustments. BASIC and BONUS components are
                 // skipped below so these two are not counted twice; every other earning code,
                 // OVERTIME included, is added.
-                var grossPay = basic + adjustmentBonusAdjacent;
+                var grossPay = basic + adjustmentBonuses;
 
                 foreach (var component in components.Where(c => c.Type == ComponentType.Earning && c.IsActive))
                 {
@@ -1608,7 +1608,7 @@ namespace HRSystem.Application.Services
                     }
                 }
 
-                evaluations["BONUS"] = adjustmentBonusAdjacent;
+                evaluations["BONUS"] = adjustmentBonuses;
                 variables["GrossPay"] = grossPay;
 
                 // Non-earning components cover deductions and EMPLOYER_COST. Only the codes read
@@ -1667,7 +1667,7 @@ namespace HRSystem.Application.Services
                 // With the 5000 example above and no adjustments or hours: gross 7150, deductions
                 // 1562.50, net 5587.50, employer cost 1072.50 (15% of gross). Nothing here clamps
                 // net at zero.
-                entry.GrossPay = basic + hra + transport + special + adjustmentBonusAdjacent + overtime;
+                entry.GrossPay = basic + hra + transport + special + adjustmentBonuses + overtime;
                 entry.TotalDeductions = tax + pf + health + adjustmentDeductions + lateDeduct;
                 entry.NetPay = entry.GrossPay - entry.TotalDeductions;
                 entry.EmployerCostAmount = Math.Round(entry.GrossPay * 0.15m, 2);
@@ -1699,7 +1699,7 @@ namespace HRSystem.Application.Services
             entry.SpecialAllowance = special;
             // Additions are bonus adjustments plus overtime. They are already inside GrossPay, not
             // added on top of it.
-            entry.AdditionsAmount = adjustmentBonusAdjacent + overtime;
+            entry.AdditionsAmount = adjustmentBonuses + overtime;
             entry.AdjustmentDeductionsAmount = adjustmentDeductions;
             entry.LateDeductionAmount = lateDeduct;
             entry.IncomeTaxAmount = tax;

@@ -519,7 +519,6 @@ public class PerformanceReviewService : IPerformanceReviewService
 
             // ── Summary ──────────────────────────────────────────────────
             var (total, completed, inProgress, notStarted) = await _reviewRepository.GetStatusCountsAsync(cycleId);
-            var totalAppraisals = total;
             // Zero reviews gives 0 instead of dividing by zero. Math.Round rounds halves to even
             // by default: 7 of 12 gives 58.3, while 1 of 16 gives 6.25, which becomes 6.2.
             var completionPct = total > 0 ? Math.Round((decimal)completed / total * 100, 1) : 0m;
@@ -579,7 +578,7 @@ public class PerformanceReviewService : IPerformanceReviewService
                 MapReviewStatus(r.Status))).ToList();
 
             var dto = new PerformanceDashboardDto(
-                totalAppraisals,
+                total,
                 completionPct,
                 avgScore,
                 expiringSoon,

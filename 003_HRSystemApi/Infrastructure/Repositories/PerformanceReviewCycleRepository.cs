@@ -34,7 +34,7 @@ public class PerformanceReviewCycleRepository : Repository<PerformanceReviewCycl
             .Select(c => new PerformanceReviewCycleSelectDto(c.Id, c.Name))
             .ToListAsync();
 
-    public async Task<(int Count, List<string> SampleNames)> CountAffectedEmployeesAsync(Guid? departmentId)
+    public async Task<(int Count, List<string> DepartmentNames)> CountAffectedEmployeesAsync(Guid? departmentId)
     {
         var employees = Context.Set<Employee>().Where(e =>
             e.EmploymentStatus == EmploymentStatus.Active || e.EmploymentStatus == EmploymentStatus.Probation);
