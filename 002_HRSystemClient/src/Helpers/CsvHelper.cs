@@ -31,12 +31,12 @@ public static class CsvHelper
     /// </summary>
     public static byte[] Build(IReadOnlyList<string> headers, IEnumerable<IEnumerable<string>> rows)
     {
-        var sb = new List<string>(capacity: 64);
-        sb.Add(string.Join(",", headers.Select(Escape)));
+        var lines = new List<string>(capacity: 64);
+        lines.Add(string.Join(",", headers.Select(Escape)));
         foreach (var row in rows)
-            sb.Add(string.Join(",", row.Select(Escape)));
+            lines.Add(string.Join(",", row.Select(Escape)));
         // Lines are separated by Environment.NewLine, with no newline after the last row.
-        var text = string.Join(Environment.NewLine, sb);
+        var text = string.Join(Environment.NewLine, lines);
 
         // UTF-8 BOM prefix so Excel (and Numbers) auto-detect Unicode & Arabic.
         var bom = new UTF8Encoding(encoderShouldEmitUTF8Identifier: true).GetPreamble();

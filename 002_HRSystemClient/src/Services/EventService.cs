@@ -30,9 +30,9 @@ public class EventService : IEventService
     {
         // With "O", a UTC value ends in "Z" and a local one carries its offset. Unspecified kinds
         // carry no zone, so the caller's DateTimeKind decides how the server reads the range.
-        string s = Uri.EscapeDataString(startDate.ToString("O"));
-        string s2 = Uri.EscapeDataString(endDate.ToString("O"));
-        string requestPath = $"{BasePath}/range?startDate={s}&endDate={s2}";
+        string start = Uri.EscapeDataString(startDate.ToString("O"));
+        string end = Uri.EscapeDataString(endDate.ToString("O"));
+        string requestPath = $"{BasePath}/range?startDate={start}&endDate={end}";
         if (departmentId.HasValue)
         {
             requestPath += $"&departmentId={departmentId.Value}";

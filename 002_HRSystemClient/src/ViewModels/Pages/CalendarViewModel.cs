@@ -243,7 +243,7 @@ public partial class CalendarViewModel : ObservableObject, IRefreshable
         }
     }
 
-    /// <summary>Reload current month events (called by NavigationRegion.Refresh).</summary>
+    /// <summary>Reload current month events (IRefreshable).</summary>
     public async Task RefreshAsync() => await LoadEventsAsync();
 
     private void UpdateMonthLabel()
@@ -784,9 +784,9 @@ public partial class CalendarViewModel : ObservableObject, IRefreshable
             .Select(e => (Event: e, Category: ClassifyEvent(e).Category))
             .ToList();
 
-        // IsSameDay is inclusive at both ends, so multi-day events count on every day they cover.
+        // CoversDay is inclusive at both ends, so multi-day events count on every day they cover.
         // The on-leave count below counts entries, not distinct people.
-        EventsTodayCount = events.Count(e => IsSameDay(e, today));
+        EventsTodayCount = events.Count(e => CoversDay(e, today));
 
         // Total activities in the month = every event (including public holidays)
         EventsThisMonthCount = events.Count(e =>
@@ -821,7 +821,7 @@ public partial class CalendarViewModel : ObservableObject, IRefreshable
         // On-leave today = any leave category active today
         OnLeaveTodayCount = categorized.Count(x =>
             x.Category is "Annual Leave" or "Sick Leave" or "Emergency Leave"
-            && IsSameDay(x.Event, today));
+            && CoversDay(x.Event, today));
 
         var upcoming = categorized
             .Where(x => x.Category == "Public Holiday" && ToLocalDate(x.Event.StartDate) >= today)
@@ -853,7 +853,7 @@ public partial class CalendarViewModel : ObservableObject, IRefreshable
         }
     }
 
-    internal static bool IsSameDay(EventListDto e, DateTime day)
+    internal static bool CoversDay(EventListDto e, DateTime day)
     {
         var start = ToLocalDate(e.StartDate);
         var end = ToLocalDate(e.EndDate);

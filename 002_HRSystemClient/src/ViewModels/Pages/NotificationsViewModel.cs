@@ -152,12 +152,12 @@ public partial class NotificationsViewModel : ObservableObject, IRefreshable
         IsLoading = true;
         try
         {
-            bool? unreadOnly = SelectedFilter == 1 ? false : null;
-            bool hiddenFilter = SelectedFilter == 3; // Show hidden for hidden filter, otherwise hide hidden
+            bool? isRead = SelectedFilter == 1 ? false : null;
+            bool isHidden = SelectedFilter == 3; // Show hidden for hidden filter, otherwise hide hidden
 
             // Fetches at most 50 items per page. The hidden flag asks the server for hidden items
             // only under filter 3.
-            var result = await _notificationService.GetNotificationsAsync(CurrentPage, 50, unreadOnly, hiddenFilter);
+            var result = await _notificationService.GetNotificationsAsync(CurrentPage, 50, isRead, isHidden);
             // A null result clears the groups but keeps the previous totals. The finally block
             // still raises the list change, so the empty state appears.
             if (result?.Items == null)
@@ -338,14 +338,14 @@ public partial class NotificationsViewModel : ObservableObject, IRefreshable
     /// </summary>
     private string GetDateGroup(DateTime date)
     {
-        var today = _companyTime.ToCompanyTime(date).Date;
-        var now = _companyTime.Now.Date;
+        var day = _companyTime.ToCompanyTime(date).Date;
+        var today = _companyTime.Now.Date;
 
-        if (today == now) return Res("Notif_Today");
-        if (today == now.AddDays(-1)) return Res("Notif_Yesterday");
+        if (day == today) return Res("Notif_Today");
+        if (day == today.AddDays(-1)) return Res("Notif_Yesterday");
         // Older days use the thread's current culture for the month name, not
         // LocalizationManager.CurrentCulture.
-        return today.ToString("MMMM d, yyyy", System.Globalization.CultureInfo.CurrentCulture);
+        return day.ToString("MMMM d, yyyy", System.Globalization.CultureInfo.CurrentCulture);
     }
 
     private static void RemoveMarkAsReadAction(NotificationItem item)

@@ -7,10 +7,10 @@ namespace HRSystem.Client.ViewModels.Pages.Attendance;
 public static class AttendanceExceptionFormatting
 {
     /// <summary>
-    /// Gives the label and value for each of two detail rows, a hex header colour, and whether one
-    /// side is absent. Only the two missing-punch cases set IsMissing.
+    /// Gives the label and value for each of two detail rows, a hex colour for the second value, and
+    /// whether one side is absent. Only the two missing-punch cases set IsMissing.
     /// </summary>
-    public static (string In1L, string In1V, string Out1L, string Out1V, string HdrColor, bool IsMissing) 
+    public static (string Detail1Label, string Detail1Value, string Detail2Label, string Detail2Value, string Detail2ValueColor, bool IsMissing) 
         FormatDetails(AttendanceExceptionListDto ex)
     {
         switch (ex.ExceptionType)

@@ -30,7 +30,7 @@ public partial class EmployeeDepartmentsViewModel : ObservableObject
     private readonly IFileDialogService _fileDialogService;
 
     private readonly List<DepartmentRecord> _allDepartments = new();
-    /// <summary>Light department rows for RAG context (name + description + manager).</summary>
+    /// <summary>Light department rows for the directory's department filter (name + description + manager).</summary>
     public IReadOnlyList<DepartmentSelectDto> DepartmentSelectSnapshot { get; private set; } = Array.Empty<DepartmentSelectDto>();
 
     // Edit mode tracking (null = create mode)
@@ -301,7 +301,7 @@ public partial class EmployeeDepartmentsViewModel : ObservableObject
         DeptError = string.Empty;
         try
         {
-            // Select slice drives the dropdown + RAG cache; the full list (which carries
+            // Select slice drives the dropdown + the directory's filter; the full list (which carries
             // ManagerName/IsActive/EmployeeCount/timestamps) drives the table.
             try
             {
