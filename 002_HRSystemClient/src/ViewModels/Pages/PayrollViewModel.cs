@@ -467,7 +467,7 @@ public partial class PayrollViewModel : ObservableObject, IRefreshable
         var trends = await _payrollService.GetReportsTrendsAsync(6);
         var alloc = await _payrollService.GetReportsAllocationAsync(_currentYear, _currentMonth, _currentRunId);
         var page = await _payrollService.GetReportsEmployeeBreakdownAsync(
-            new PayrollReportEmployeeFilterDto(BreakdownCurrentPage, 10, _currentYear, _currentMonth, _currentRunId, null));
+            new PayrollReportEmployeeFilterDto(BreakdownCurrentPage, BreakdownPageSize, _currentYear, _currentMonth, _currentRunId, null));
 
         ReportsTotalPayroll = summary?.TotalPayroll ?? 0;
         ReportsDeductions = summary?.TotalDeductions ?? 0;

@@ -258,7 +258,7 @@ public partial class AttendanceExceptionsViewModel(
                 ExceptionType: SelectedExceptionType,
                 Status: null,
                 Page: ExceptionsCurrentPage,
-                PageSize: 20,
+                PageSize: AttendanceConstants.DefaultPageSize,
                 SortBy: "Date",
                 SortDescending: true);
             var listTask = _attendanceService.GetExceptionsAsync(filter);
@@ -282,9 +282,9 @@ public partial class AttendanceExceptionsViewModel(
             ExceptionEntries.Clear();
             if (result != null)
             {
-                ExceptionsTotalPages = PaginationFormatter.TotalPages(result.TotalCount, 20);
+                ExceptionsTotalPages = PaginationFormatter.TotalPages(result.TotalCount, AttendanceConstants.DefaultPageSize);
                 ExceptionsPaginationInfo = PaginationFormatter.FormatExceptionRange(
-                    ExceptionsCurrentPage, 20, result.TotalCount);
+                    ExceptionsCurrentPage, AttendanceConstants.DefaultPageSize, result.TotalCount);
                 // Runs after ExceptionsTotalPages is updated so the buttons and the Prev/Next
                 // states reflect the new count.
                 BuildExceptionsPageItems();

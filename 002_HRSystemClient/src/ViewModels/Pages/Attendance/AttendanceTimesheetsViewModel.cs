@@ -399,7 +399,7 @@ namespace HRSystem.Client.ViewModels.Pages.Attendance
                 var summaryTask = _timesheetService.GetSummaryAsync(start, end);
                 var listTask = _timesheetService.GetTimesheetsAsync(new TimesheetFilterDto(
                     string.IsNullOrWhiteSpace(TsSearchText) ? null : TsSearchText,
-                    null, deptId, start, end, null, TsCurrentPage, PageSize: 20, SortBy: "EmployeeName"));
+                    null, deptId, start, end, null, TsCurrentPage, PageSize: AttendanceConstants.DefaultPageSize, SortBy: "EmployeeName"));
 
                 // If either request fails, nothing below runs and the current cards and rows stay
                 // as they are.
@@ -419,7 +419,7 @@ namespace HRSystem.Client.ViewModels.Pages.Attendance
                         $"{summary.TotalWorkHours:N0}h", "M11.99 2C6.47 2 2 6.48 2 12s4.47 10 9.99 10C17.52 22 22 17.52 22 12S17.52 2 11.99 2zM12 20c-4.42 0-8-3.58-8-8s3.58-8 8-8 8 3.58 8 8-3.58 8-8 8zm.5-13H11v6l5.25 3.15.75-1.23-4.5-2.67V7z", "#DCFCE7", "#22C55E"));
                     TimesheetStats.Add(new TimesheetStatCard(
                         AttendanceStrings.TotalOvertime,
-                        $"{summary.TotalOvertimeHours:N0}h", "M15 1H9v2h6V1zm-4 13h2V8h-2v6zm8.03-6.61l1.42-1.42c-.43-.51-.9-.99-1.41-1.41l-1.42 1.42C16.07 4.74 14.12 4 12 4c-4.97 0-9 4.03-9 9s4.02 9 9 9 9-4.03 9-9c0-2.12-.74-4.07-1.970-5.61zM12 20c-3.87 0-7-3.130-7-7s3.13-7 7-7 7 3.13 7 7-3.13 7-7 7z".Replace("1.970", "1.97").Replace("3.130", "3.13"), "#FFEDD5", "#EC5B13"));
+                        $"{summary.TotalOvertimeHours:N0}h", "M15 1H9v2h6V1zm-4 13h2V8h-2v6zm8.03-6.61l1.42-1.42c-.43-.51-.9-.99-1.41-1.41l-1.42 1.42C16.07 4.74 14.12 4 12 4c-4.97 0-9 4.03-9 9s4.02 9 9 9 9-4.03 9-9c0-2.12-.74-4.07-1.97-5.61zM12 20c-3.87 0-7-3.13-7-7s3.13-7 7-7 7 3.13 7 7-3.13 7-7 7z", "#FFEDD5", "#EC5B13"));
                     TimesheetStats.Add(new TimesheetStatCard(
                         AttendanceStrings.TotalAbsences,
                         $"{summary.MissedAttendanceDays} {AttendanceStrings.DaysUnit}", "M20 3h-1V1h-2v2H7V1H5v2H4c-1.1 0-2 .9-2 2v16c0 1.1.9 2 2 2h16c1.1 0 2-.9 2-2V5c0-1.1-.9-2-2-2zm0 18H4V8h16v13z", "#FEE2E2", "#DC2626"));
@@ -431,10 +431,10 @@ namespace HRSystem.Client.ViewModels.Pages.Attendance
                 TimesheetEntries.Clear();
                 if (paged is not null)
                 {
-                    // The page size of 20 must be the same here, in the next line and in the
-                    // filter above. Otherwise the page count will not match the rows.
-                    TsTotalPages = PaginationFormatter.TotalPages(paged.TotalCount, 20);
-                    TsPaginationInfo = PaginationFormatter.FormatEmployeeRange(TsCurrentPage, 20, paged.TotalCount);
+                    // The page size is the same here, in the next line and in the filter above, so
+                    // the page count matches the rows.
+                    TsTotalPages = PaginationFormatter.TotalPages(paged.TotalCount, AttendanceConstants.DefaultPageSize);
+                    TsPaginationInfo = PaginationFormatter.FormatEmployeeRange(TsCurrentPage, AttendanceConstants.DefaultPageSize, paged.TotalCount);
                     BuildTsPageItems();
 
                     // If the result is null, the page count and buttons from the last load are
