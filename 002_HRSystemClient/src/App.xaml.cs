@@ -165,13 +165,12 @@ public partial class App : System.Windows.Application
                 throw new InvalidOperationException("Invalid ApiBaseUrl in config: '" + appConfiguration.ApiBaseUrl + "'");
             // One shared client for all services; the 30-second timeout and JSON Accept header
             // apply to every request.
-            var client = new HttpClient
+            return new HttpClient
             {
                 BaseAddress = baseAddress,
                 Timeout = TimeSpan.FromSeconds(30.0),
                 DefaultRequestHeaders = { Accept = { new MediaTypeWithQualityHeaderValue("application/json") } }
             };
-            return client;
         });
         services.AddSingleton<IApiConnectionService, ApiConnectionService>();
         services.AddSingleton<IStandaloneSetupClient, StandaloneSetupClient>();
@@ -182,8 +181,7 @@ public partial class App : System.Windows.Application
             var httpClient = sp.GetRequiredService<HttpClient>();
             var tokenStorage = sp.GetRequiredService<ITokenStorage>();
             var appConfiguration = sp.GetRequiredService<AppConfiguration>();
-            IApiClient apiClient = new ApiClient(httpClient, tokenStorage, appConfiguration);
-            return apiClient;
+            return new ApiClient(httpClient, tokenStorage, appConfiguration);
         });
         services.AddSingleton<ITokenStorage, TokenStorage>();
         services.AddSingleton<ITenantService, TenantService>();

@@ -22,8 +22,7 @@ public class SettingsService : ISettingsService
 
     public async Task<CompanyProfileDto?> GetGeneralSettingsAsync()
     {
-        var data = await _apiClient.GetAsync<CompanyProfileDto>("api/settings/general");
-        return data;
+        return await _apiClient.GetAsync<CompanyProfileDto>("api/settings/general");
     }
 
     /// <summary>
@@ -32,20 +31,17 @@ public class SettingsService : ISettingsService
     /// </summary>
     public async Task<CompanyProfileDto?> UpdateGeneralSettingsAsync(UpdateCompanyProfileDto dto)
     {
-        var data = await _apiClient.PutAsync<CompanyProfileDto>("api/settings/general", dto);
-        return data;
+        return await _apiClient.PutAsync<CompanyProfileDto>("api/settings/general", dto);
     }
 
     public async Task<SecuritySettingsDto?> GetSecuritySettingsAsync()
     {
-        var data = await _apiClient.GetAsync<SecuritySettingsDto>("api/settings/security");
-        return data;
+        return await _apiClient.GetAsync<SecuritySettingsDto>("api/settings/security");
     }
 
     public async Task<SecuritySettingsDto?> UpdateSecuritySettingsAsync(UpdateSecuritySettingsDto dto)
     {
-        var data = await _apiClient.PutAsync<SecuritySettingsDto>("api/settings/security", dto);
-        return data;
+        return await _apiClient.PutAsync<SecuritySettingsDto>("api/settings/security", dto);
     }
 
     public async Task ChangeMyPasswordAsync(ChangeMyPasswordDto dto)
@@ -62,13 +58,11 @@ public class SettingsService : ISettingsService
 
     public async Task<NotificationSettingsDto?> GetNotificationSettingsAsync()
     {
-        var data = await _apiClient.GetAsync<NotificationSettingsDto>("api/settings/notifications");
-        return data;
+        return await _apiClient.GetAsync<NotificationSettingsDto>("api/settings/notifications");
     }
 
     public async Task<NotificationSettingsDto?> UpdateNotificationSettingsAsync(UpdateNotificationSettingsDto dto)
     {
-        var data = await _apiClient.PutAsync<NotificationSettingsDto>("api/settings/notifications", dto);
-        return data;
+        return await _apiClient.PutAsync<NotificationSettingsDto>("api/settings/notifications", dto);
     }
 }

@@ -81,8 +81,7 @@ public class TenantService : ITenantService
         {
             // The header is left cleared afterwards, so callers must set the tenant again.
             _apiClient.ClearTenantHeader();
-            var result = await _apiClient.GetAsync<TenantPublicDto>($"/api/tenants/public/{domain}");
-            return result;
+            return await _apiClient.GetAsync<TenantPublicDto>($"/api/tenants/public/{domain}");
         }
         catch
         {

@@ -344,8 +344,7 @@ public partial class RecruitmentViewModel : ObservableObject, IRefreshable
         // An empty status key becomes "All". Any type key other than "OnSite" or "Online",
         // including the empty default, is also sent as "All".
         var status = string.IsNullOrEmpty(_intStatusKey) ? "All" : _intStatusKey;
-        var it = _intTypeKey;
-        var type = it switch
+        var type = _intTypeKey switch
         {
             "OnSite" => "OnSite",
             "Online" => "Online",

@@ -139,8 +139,8 @@ namespace HRSystem.Client.ViewModels.Pages.Attendance
                 // The absences value is "count unit". Only the count is kept and the unit is
                 // re-added in the current language. For example, "3 days" becomes "3" + " " +
                 // DaysUnit.
-                var absNum = TimesheetStats[2].Value.Split(' ', StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() ?? "0";
-                TimesheetStats[2] = TimesheetStats[2] with { Title = AttendanceStrings.TotalAbsences, Value = absNum + " " + AttendanceStrings.DaysUnit };
+                var absenceCount = TimesheetStats[2].Value.Split(' ', StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() ?? "0";
+                TimesheetStats[2] = TimesheetStats[2] with { Title = AttendanceStrings.TotalAbsences, Value = absenceCount + " " + AttendanceStrings.DaysUnit };
                 TimesheetStats[3] = TimesheetStats[3] with { Title = AttendanceStrings.PendingApprovals };
             }
             if (Departments.Count > 0)
