@@ -349,10 +349,6 @@ public partial class LeavesDialogsViewModel : ObservableObject
             "Personal" => LeaveNewLeaveCategoryKey.Personal,
             _          => LeaveNewLeaveCategoryKey.Annual
         };
-        // The chip flags are computed, so their changes are raised here by hand.
-        OnPropertyChanged(nameof(IsNewLeaveAnnual));
-        OnPropertyChanged(nameof(IsNewLeaveSick));
-        OnPropertyChanged(nameof(IsNewLeavePersonal));
     }
 
     [RelayCommand]
