@@ -10,8 +10,8 @@ using HRSystem.Tests.Support;
 namespace HRSystem.Tests;
 
 /// <summary>
-/// The signed-in user's inbox: a notification raised by an event is listed unread, read, counted,
-/// hidden and shown again, and all are marked read; unknown ids are not found.
+/// The signed-in user's inbox: a notification raised by an event is listed unread, read (for that
+/// user alone), counted, hidden and shown again, and all are marked read; unknown ids are not found.
 /// </summary>
 public class NotificationsTests : IClassFixture<ApiFactory>
 {
@@ -25,7 +25,9 @@ public class NotificationsTests : IClassFixture<ApiFactory>
     [Fact]
     public async Task Notification_is_read_and_marked_read()
     {
-        var client = await ClientAsync("Inbox");
+        var domain = await _api.CreateTenantAsync("Inbox", AdminEmail, AdminPassword);
+        var client = await _api.TenantClientAsync(domain, AdminEmail, AdminPassword);
+        var colleague = (await TenantPeople.HireAsync(_api, client, domain, "Nia")).Client;
         await CreateEventAsync(client, "Kick-off");
 
         var unread = await client.GetFromJsonAsync<PagedResult<NotificationDto>>("api/notifications?page=1&pageSize=50&isRead=false");
@@ -37,6 +39,11 @@ public class NotificationsTests : IClassFixture<ApiFactory>
         var read = await client.GetFromJsonAsync<PagedResult<NotificationDto>>("api/notifications?page=1&pageSize=50&isRead=true");
         Assert.NotNull(Assert.Single(read!.Items, n => n.Id == notification.Id).ReadAt);
         Assert.Equal(before - 1, (await client.GetFromJsonAsync<UnreadCountDto>("api/notifications/unread-count"))!.Count);
+
+        // Sent to everyone, it stays unread for a colleague after the admin reads it, and after the admin marks all read.
+        (await client.PostAsync("api/notifications/mark-all-read", null)).EnsureSuccessStatusCode();
+        var theirs = await colleague.GetFromJsonAsync<PagedResult<NotificationDto>>("api/notifications?page=1&pageSize=50&isRead=false");
+        Assert.False(Assert.Single(theirs!.Items, n => n.Id == notification.Id).IsRead);
     }
 
     [Fact]

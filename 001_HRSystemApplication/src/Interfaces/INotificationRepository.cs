@@ -6,7 +6,7 @@ using HRSystem.Domain.Enums;
 namespace HRSystem.Application.Interfaces;
 
 /// <summary>
-/// Notification storage with per-user hidden markers and soft deletes.
+/// Notification storage with per-user hidden markers, soft deletes and read markers on notifications sent to everyone.
 /// </summary>
 public interface INotificationRepository : IRepository<Notification>
 {
@@ -46,8 +46,11 @@ public interface INotificationRepository : IRepository<Notification>
     /// <summary>Marks the specified notification IDs as read.</summary>
     Task MarkAsReadAsync(IEnumerable<Guid> ids);
 
-    /// <summary>Marks all unread notifications for a user (or all users when null) as read.</summary>
+    /// <summary>Marks all unread notifications for a user (those sent to everyone for that user alone), or for all users when null, as read.</summary>
     Task MarkAllAsReadAsync(Guid? userId);
+
+    /// <summary>Marks a notification sent to everyone as read for one user alone.</summary>
+    Task MarkReadForUserAsync(Guid notificationId, Guid userId);
 
     /// <summary>Soft deletes a notification for a specific user.</summary>
     Task SoftDeleteForUserAsync(Guid notificationId, Guid userId);

@@ -188,10 +188,15 @@ public class NotificationService : INotificationService
             if (notification == null || (notification.UserId != userId && notification.UserId != null))
                 return Result<bool>.Failure("Notification not found");
 
-            notification.IsRead = true;
-            notification.ReadAt = DateTime.UtcNow;
-
-            await _notificationRepository.UpdateAsync(notification);
+            // One sent to everyone is read per user, so the shared entity is left unread.
+            if (notification.UserId == null)
+                await _notificationRepository.MarkReadForUserAsync(notificationId, userId);
+            else
+            {
+                notification.IsRead = true;
+                notification.ReadAt = DateTime.UtcNow;
+                await _notificationRepository.UpdateAsync(notification);
+            }
             await _unitOfWork.SaveChangesAsync();
 
             return Result<bool>.Success(true);

@@ -10,7 +10,8 @@ namespace HRSystem.Infrastructure.Repositories;
 
 /// <summary>
 /// Notifications a user sees (their own and those sent to everyone, newest first), with per-user
-/// hidden and deleted markers kept as <see cref="NotificationUserState"/> rows.
+/// hidden and deleted markers, and the read marker of one sent to everyone, kept as
+/// <see cref="NotificationUserState"/> rows.
 /// </summary>
 public class NotificationRepository : Repository<Notification>, INotificationRepository
 {
@@ -20,7 +21,15 @@ public class NotificationRepository : Repository<Notification>, INotificationRep
         int pageSize, string? search = null, bool? isHidden = null)
     {
         var query = Query(userId, isRead, type, search, isHidden);
-        return await Page(query, page, pageSize).ToListAsync();
+        // Untracked, so this user's read state set on the copies below is never saved for everyone.
+        var items = await Page(query, page, pageSize).AsNoTracking().ToListAsync();
+        var ids = items.Select(n => n.Id).ToList();
+        var readAt = await Context.Set<NotificationUserState>()
+            .Where(s => s.UserId == userId && s.ReadAt != null && ids.Contains(s.NotificationId))
+            .ToDictionaryAsync(s => s.NotificationId, s => s.ReadAt);
+        foreach (var notification in items.Where(n => n.UserId == null && readAt.ContainsKey(n.Id)))
+            (notification.IsRead, notification.ReadAt) = (true, readAt[notification.Id]);
+        return items;
     }
 
     public async Task<int> CountForUserAsync(Guid userId, bool? isRead, NotificationType? type, string? search = null,
@@ -61,8 +70,21 @@ public class NotificationRepository : Repository<Notification>, INotificationRep
         return MarkReadAsync(Set.Where(n => idList.Contains(n.Id)));
     }
 
-    public async Task MarkAllAsReadAsync(Guid? userId) =>
-        await MarkReadAsync(Query(userId, false, null, null, null));
+    public async Task MarkAllAsReadAsync(Guid? userId)
+    {
+        var unread = Query(userId, false, null, null, null);
+        if (userId is { } id)
+        {
+            // One sent to everyone is marked read for this user alone.
+            foreach (var notificationId in await unread.Where(n => n.UserId == null).Select(n => n.Id).ToListAsync())
+                await MarkReadForUserAsync(notificationId, id);
+            unread = unread.Where(n => n.UserId != null);
+        }
+        await MarkReadAsync(unread);
+    }
+
+    public Task MarkReadForUserAsync(Guid notificationId, Guid userId) =>
+        SetStateAsync(notificationId, userId, state => state.ReadAt ??= DateTime.UtcNow);
 
     public Task SoftDeleteForUserAsync(Guid notificationId, Guid userId) =>
         SetStateAsync(notificationId, userId, state => state.IsDeleted = true);
@@ -110,7 +132,10 @@ public class NotificationRepository : Repository<Notification>, INotificationRep
             }
         }
         if (isRead.HasValue)
-            query = query.Where(n => n.IsRead == isRead.Value);
+        {
+            var read = ReadIds(userId ?? Guid.Empty);
+            query = query.Where(n => (n.IsRead || (n.UserId == null && read.Contains(n.Id))) == isRead.Value);
+        }
         if (type.HasValue)
             query = query.Where(n => n.Type == type.Value);
         if (!string.IsNullOrWhiteSpace(search))
@@ -136,6 +161,9 @@ public class NotificationRepository : Repository<Notification>, INotificationRep
 
     private IQueryable<Guid> HiddenIds(Guid userId) =>
         Context.Set<NotificationUserState>().Where(s => s.UserId == userId && s.IsHidden).Select(s => s.NotificationId);
+
+    private IQueryable<Guid> ReadIds(Guid userId) =>
+        Context.Set<NotificationUserState>().Where(s => s.UserId == userId && s.ReadAt != null).Select(s => s.NotificationId);
 
     private IQueryable<Guid> DeletedIds(Guid userId) =>
         Context.Set<NotificationUserState>().Where(s => s.UserId == userId && s.IsDeleted).Select(s => s.NotificationId);
