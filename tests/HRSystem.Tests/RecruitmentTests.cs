@@ -69,7 +69,7 @@ public class RecruitmentTests : IClassFixture<ApiFactory>
         Assert.Equal(["Applied", "Screening", "Technical", "HrInterview", "Offer", "Hired"], pipeline.Select(c => c.StageKey));
         Assert.Equal((1, 1), (pipeline[0].Count, pipeline[5].Count));
         var hiredRow = Assert.Single((await Ok<PagedResult<RecruitmentHiredRowDto>>(admin.GetAsync("api/recruitment/hired"))).Items);
-        Assert.Equal((grace.Id, "Pending"), (hiredRow.ApplicationId, hiredRow.OnboardingStatus));
+        Assert.Equal((grace.Id, "Pending", "Engineering"), (hiredRow.ApplicationId, hiredRow.OnboardingStatus, hiredRow.Department));
         var sent = await Ok<RecruitmentCandidateDetailDto>(admin.PostAsync($"api/recruitment/applications/{grace.Id}/send-to-hr", null));
         Assert.Equal(grace.Id, sent.Id);
 

@@ -475,7 +475,8 @@ public class RecruitmentService : IRecruitmentService
     {
         var paged = await _applicationRepository.GetHiredPagedAsync(filter);
         var rows = paged.Items.Select(a => new RecruitmentHiredRowDto(a.Id, a.FullName, a.Email,
-                a.JobOpening?.Title ?? "", RecruitmentLabels.Initials(a.FullName), AvatarColor(a),
+                a.JobOpening?.Title ?? "", a.JobOpening is { } job ? DepartmentDisplay(job) ?? "" : "",
+                RecruitmentLabels.Initials(a.FullName), AvatarColor(a),
                 (a.OnboardingStatus ?? RecruitmentOnboardingStatus.Pending).ToString(),
                 RecruitmentLabels.Onboarding(a.OnboardingStatus), a.HiredAt))
             .ToList();

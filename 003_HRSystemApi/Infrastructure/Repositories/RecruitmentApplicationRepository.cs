@@ -67,7 +67,8 @@ public class RecruitmentApplicationRepository : Repository<RecruitmentApplicatio
 
     public Task<PagedResult<RecruitmentApplication>> GetHiredPagedAsync(RecruitmentHiredFilterDto filter)
     {
-        var query = Search(WithJob.Where(a => a.Stage == RecruitmentApplicationStage.Hired), filter.Search);
+        var query = Search(WithJob.Include(a => a.JobOpening!.Department)
+            .Where(a => a.Stage == RecruitmentApplicationStage.Hired), filter.Search);
         if (RecruitmentLabels.EnumFilter<RecruitmentOnboardingStatus>(filter.OnboardingStatus) is { } statuses)
             query = query.Where(a => a.OnboardingStatus.HasValue && statuses.Contains(a.OnboardingStatus.Value));
         if (RecruitmentLabels.DateRangeStart(filter.DateRange) is { } since)

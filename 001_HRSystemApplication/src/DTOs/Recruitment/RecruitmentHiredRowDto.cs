@@ -6,6 +6,7 @@ public record RecruitmentHiredRowDto(
     string Name,
     string Email,
     string JobTitle,
+    string Department,
     string Initials,
     string AvatarColor,
     string OnboardingStatus,

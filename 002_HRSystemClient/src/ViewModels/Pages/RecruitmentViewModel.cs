@@ -569,7 +569,7 @@ public partial class RecruitmentViewModel : ObservableObject, IRefreshable
             Name = r.Name,
             Email = r.Email,
             Job = r.JobTitle,
-            Department = r.OnboardingStatusLabel,
+            Department = r.Department,
             HireDate = r.HireDate ?? DateTime.UtcNow,
             StartDate = r.HireDate ?? DateTime.UtcNow,
             Status = r.OnboardingStatusLabel,
