@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
@@ -20,7 +21,7 @@ public partial class AttendanceDashboardViewModel : ObservableObject
     private readonly IErrorDialogService _errorDialogs;
     private readonly Action _onViewAllLogs;
 
-    [ObservableProperty] private string _filterDate = DateTime.Today.ToString("MM/dd/yyyy");
+    [ObservableProperty] private string _filterDate = DateTime.Today.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
     [ObservableProperty] private string _selectedDepartment = AttendanceStrings.AllDepartments;
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(IsQ1Selected), nameof(IsQ2Selected), nameof(IsQ3Selected), nameof(IsQ4Selected))]
@@ -118,7 +119,7 @@ public partial class AttendanceDashboardViewModel : ObservableObject
     private void ClearFilters()
     {
         SelectedDepartment = AttendanceStrings.AllDepartments;
-        FilterDate = DateTime.Today.ToString("MM/dd/yyyy");
+        FilterDate = DateTime.Today.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
     }
 
     public async Task LoadDashboardAsync()
@@ -129,8 +130,9 @@ public partial class AttendanceDashboardViewModel : ObservableObject
         try
         {
             DateOnly? filter = null;
-            // Text that does not parse sends a null date to the service instead of failing.
-            if (DateOnly.TryParse(FilterDate, out var parsed))
+            // Text that does not parse sends a null date to the service instead of failing. It is
+            // read as it is written (month first, or the calendar's "MMM dd, yyyy"), whatever the culture.
+            if (DateOnly.TryParse(FilterDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsed))
                 filter = parsed;
 
             var dash = await _attendanceService.GetDashboardAsync(filter);
@@ -210,7 +212,7 @@ public partial class AttendanceDashboardViewModel : ObservableObject
     {
         try
         {
-            // Only the first page of five rows is fetched, sorted by Date ascending. The date,
+            // Only the first page of five rows is fetched, newest date first. The date,
             // department and quarter filters are not applied here.
             var filter = new AttendanceLogFilterDto(
                 SearchTerm: null,
@@ -222,7 +224,7 @@ public partial class AttendanceDashboardViewModel : ObservableObject
                 Page: 1,
                 PageSize: 5,
                 SortBy: "Date",
-                SortDescending: false);
+                SortDescending: true);
 
             var result = await _attendanceService.GetLogsAsync(filter);
 
