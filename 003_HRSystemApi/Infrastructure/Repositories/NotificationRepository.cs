@@ -76,18 +76,19 @@ public class NotificationRepository : Repository<Notification>, INotificationRep
         if (userId is { } id)
         {
             // One sent to everyone is marked read for this user alone.
-            foreach (var notificationId in await unread.Where(n => n.UserId == null).Select(n => n.Id).ToListAsync())
-                await MarkReadForUserAsync(notificationId, id);
+            var now = DateTime.UtcNow;
+            await SetStateAsync(await unread.Where(n => n.UserId == null).Select(n => n.Id).ToListAsync(), id,
+                state => state.ReadAt ??= now);
             unread = unread.Where(n => n.UserId != null);
         }
         await MarkReadAsync(unread);
     }
 
     public Task MarkReadForUserAsync(Guid notificationId, Guid userId) =>
-        SetStateAsync(notificationId, userId, state => state.ReadAt ??= DateTime.UtcNow);
+        SetStateAsync([notificationId], userId, state => state.ReadAt ??= DateTime.UtcNow);
 
     public Task SoftDeleteForUserAsync(Guid notificationId, Guid userId) =>
-        SetStateAsync(notificationId, userId, state => state.IsDeleted = true);
+        SetStateAsync([notificationId], userId, state => state.IsDeleted = true);
 
     public async Task<HashSet<Guid>> GetHiddenIdsAsync(Guid userId, IEnumerable<Guid> notificationIds)
     {
@@ -96,18 +97,20 @@ public class NotificationRepository : Repository<Notification>, INotificationRep
     }
 
     public Task SetHiddenForUserAsync(Guid notificationId, Guid userId, bool isHidden) =>
-        SetStateAsync(notificationId, userId, state => state.IsHidden = isHidden);
+        SetStateAsync([notificationId], userId, state => state.IsHidden = isHidden);
 
-    private async Task SetStateAsync(Guid notificationId, Guid userId, Action<NotificationUserState> change)
+    /// <summary>Changes this user's state on each notification, making the rows that don't exist yet; one save.</summary>
+    private async Task SetStateAsync(List<Guid> notificationIds, Guid userId, Action<NotificationUserState> change)
     {
         var states = Context.Set<NotificationUserState>();
-        var state = await states.FirstOrDefaultAsync(s => s.NotificationId == notificationId && s.UserId == userId);
-        if (state is null)
+        var existing = await states.Where(s => s.UserId == userId && notificationIds.Contains(s.NotificationId)).ToListAsync();
+        foreach (var notificationId in notificationIds.Except(existing.Select(s => s.NotificationId)).ToList())
         {
-            state = new NotificationUserState { NotificationId = notificationId, UserId = userId };
+            var state = new NotificationUserState { NotificationId = notificationId, UserId = userId };
             states.Add(state);
+            existing.Add(state);
         }
-        change(state);
+        existing.ForEach(change);
         await Context.SaveChangesAsync();
     }
 
